@@ -1,0 +1,15 @@
+#pragma warning disable 1591
+
+namespace IXVORIX.Droid {
+    
+    
+    /// <summary>
+    ///  Mẫu lớp tài nguyên tự động
+    /// </summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.1.0.5")]
+    public partial class Resource {
+        static Resource() {
+            Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+    }
+}
