@@ -108,7 +108,7 @@ namespace IXVORIX
 
                         httpClient.DefaultRequestHeaders.ConnectionClose = true;
 
-                        httpResponse = await httpClient.PostAsync(url, new StringContent(post_string, Encoding.UTF8, "application/json"));
+                        httpResponse = await httpClient.PostAsync(ServerUrl(url), new StringContent(post_string, Encoding.UTF8, "application/json"));
                     }
                     if ((httpResponse != null) && (httpResponse.IsSuccessStatusCode))
                     {
@@ -167,6 +167,15 @@ namespace IXVORIX
 
 
 
+        // The server setting: IXVORIX_SERVER (e.g. http://127.0.0.1:5080) replaces the scheme and host of every request sent.
+        public static string ServerUrl(string url)
+        {
+            string server = Environment.GetEnvironmentVariable("IXVORIX_SERVER");
+            if (string.IsNullOrEmpty(server))
+                return url;
+            return server.TrimEnd('/') + new Uri(url).PathAndQuery;
+        }
+
         public static string GetExpressName(string express_code)
         {
             for (int i = 0; i < DynamicParameters.ExpressList.Length; i++)
@@ -178,7 +187,7 @@ namespace IXVORIX
 
 
         }
-        public static BoxView NewLineBoxView(Color color, Thickness margin)
+        public static BoxView NewLineBoxView(Color color, Thickness margin = default)
         {
             BoxView new_bv = new BoxView();
             new_bv.Color = color;
@@ -330,7 +339,7 @@ namespace IXVORIX
 
 
 
-        public static string ConvertDateTimeToString(DateTime dateTime, bool include_time = true)
+        public static string ConvertDateTimeToString(this DateTime dateTime, bool include_time = true)
         {
             if (include_time)
                 return dateTime.ToString("yyyy-MM-dd HH:mm:ss");
@@ -338,7 +347,7 @@ namespace IXVORIX
                 return dateTime.ToString("yyyy-MM-dd");
         }
 
-        public static DateTime ConvertDatetimeStringToDatetime(string datetime)
+        public static DateTime ConvertDatetimeStringToDatetime(this string datetime)
         {
             return DateTime.ParseExact(datetime, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 

@@ -161,7 +161,7 @@ namespace IXVORIX.Pages.PlaceOrder
 
 
                           Navigation.PushAsync(new Page_Browser(BrowserPageType.GoogleMapOnePoint, post));
-                      }), inPopup: true);
+                      }), addTouchEffect: true);
             }
 
 
@@ -373,7 +373,7 @@ namespace IXVORIX.Pages.PlaceOrder
                 local_no_array = placeOrderObject.GoodsObjectArray.Select(ii => ii.local_no).ToArray(),
             };
 
-            var json = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", post, isSilent: true);
+            var json = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", post, hideErrors: true);
 
             if (json != null)
             {

@@ -7,7 +7,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace IXVORIX.Pages
 {
@@ -95,7 +94,7 @@ namespace IXVORIX.Pages
             if (System.DateTime.Now.Date != LastRecord.Date)
             {
                 Libs.SetKeyProperty(KEY_DailyHandShake_LastTime, System.DateTime.Now.ConvertDateTimeToString(true));
-                Application.Current.MainPage = new Page_Starting();
+                App.Current.MainPage = new Page_Starting();
                 return false;
             }
             return true;

@@ -68,7 +68,7 @@ namespace IXVORIX.Pages
                         using (var handler = new System.Net.Http.HttpClientHandler { UseCookies = false, AllowAutoRedirect = true })
                         using (var httpClient = new System.Net.Http.HttpClient(handler))
                         {
-                            var response = await httpClient.GetAsync(url);
+                            var response = await httpClient.GetAsync(Libs.ServerUrl(url));
                             bool openPopup = false;
 
                             if (response.StatusCode == System.Net.HttpStatusCode.OK)

@@ -1,5 +1,5 @@
 using FFImageLoading.Forms;
-using PlaceOrderObject;
+using static IXVORIX.PlaceOrderObject;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;

@@ -2,14 +2,16 @@ using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace IXVORIX.Pages.SmallSubPage
+namespace IXVORIX.Pages
 { 
-	public partial class Page_ShipList : ContentPage
+	public partial class Page_LiveChat : ContentPage
 	{
-		public Page_ShipList ()
+		public Page_LiveChat ()
 		{
 			InitializeComponent();
 			Libs.PageInit(this);
+			Title = BookManager.CurrentBook.LiveChat;
+			wv_chat.Source = "https://www.parcelhub.example/mint_app/action.php?act=open_live_chat_webpage&username=" + UserAccountManager.Username + "&password=" + UserAccountManager.UserPassword;
 		}
 
 		bool isFirstNavigate = true;

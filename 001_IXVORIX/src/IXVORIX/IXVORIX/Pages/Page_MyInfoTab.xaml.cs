@@ -134,7 +134,7 @@ namespace IXVORIX.Pages
 				return;
 			}
 
-			await Navigation.PushAsync( new Page_Login( Hide_BackButton: "" ), Device.RuntimePlatform == "iOS" );
+			await Navigation.PushAsync( new Page_Login( username: "" ), Device.RuntimePlatform == "iOS" );
 		}
 		private async void Btn_Register_Clicked( System.Object s, EventArgs e )
 		{
@@ -190,7 +190,7 @@ namespace IXVORIX.Pages
 				{
 					UserAccountManager.UserLoggedOut();
 					MessagingCenter.Send<string>( "global_MessagingCenter_sender", "msg_login_status_changed" );
-					Libs.ReloadMainPages( forceRedirectToUserHomePage: true );
+					Libs.ReloadMainPages( jumpToMember: true );
 				}
 				else//不明原因: logout failed
 				{
@@ -262,7 +262,7 @@ namespace IXVORIX.Pages
 				password = UserAccountManager.UserPassword
 			};
 
-			var jsonResult = await Libs.StandardJsonPostRequest( this, "https://www.member-service.example/mint_app/action.php", sendItems, dataOnly: true );
+			var jsonResult = await Libs.StandardJsonPostRequest( this, "https://www.member-service.example/mint_app/action.php", sendItems, hideErrors: true );
 			if ( jsonResult != null )//request success
 			{
 				if ( (string)jsonResult[ "code" ] == "10000" )//success update account info
@@ -275,7 +275,7 @@ namespace IXVORIX.Pages
 				else if ( (string)jsonResult[ "code" ] == "40001" )//account expired
 				{
 					await UserAppPushLogOut();
-					Libs.ReloadMainPages( forceRedirectToUserHomePage: true );
+					Libs.ReloadMainPages( jumpToMember: true );
 				}
 			}
 

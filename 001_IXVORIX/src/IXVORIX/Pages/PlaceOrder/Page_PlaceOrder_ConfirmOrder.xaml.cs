@@ -171,6 +171,5 @@ namespace IXVORIX.Pages.PlaceOrder
 
         #endregion
 
-        Lang lang = new Lang();
     }
 }

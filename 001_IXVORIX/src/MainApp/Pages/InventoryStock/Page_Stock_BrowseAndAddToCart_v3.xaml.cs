@@ -177,7 +177,7 @@ namespace IXVORIX.Pages.InventoryStock
                 handler.AllowAutoRedirect = true;
                 using (var httpClient = new HttpClient(handler))
                 {
-                    var response = await httpClient.GetAsync(recommendPageUrl);
+                    var response = await httpClient.GetAsync(Libs.ServerUrl(recommendPageUrl));
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         if (!string.IsNullOrEmpty(await response.Content.ReadAsStringAsync()))
@@ -481,7 +481,7 @@ namespace IXVORIX.Pages.InventoryStock
 
             var param = new { action = "get_inventory_list_by_category_v2", username = UserAccountManager.Username, password = UserAccountManager.UserPassword, category_id = category_id };
 
-            JObject jObj = await Libs.StandardJsonPostRequest(this, "https://www.app-backend.example/mint_app/action.php", param, closeLoadingPage: false);
+            JObject jObj = await Libs.StandardJsonPostRequest(this, "https://www.app-backend.example/mint_app/action.php", param, hideErrors: false);
             if (jObj != null)
             {
                 if (jObj["code"].ToString() == "10000")
@@ -609,7 +609,7 @@ namespace IXVORIX.Pages.InventoryStock
             List<InventoryCategory> cate = new List<InventoryCategory>();
             var param = new { action = "get_inventory_category", username = UserAccountManager.Username, password = UserAccountManager.UserPassword };
 
-            JObject jObj = await Libs.StandardJsonPostRequest(this, "https://www.app-backend.example/mint_app/action.php", param, closeLoadingPage: false);
+            JObject jObj = await Libs.StandardJsonPostRequest(this, "https://www.app-backend.example/mint_app/action.php", param, hideErrors: false);
             if (jObj != null)
             {
                 if (jObj["code"].ToString() == "10000")

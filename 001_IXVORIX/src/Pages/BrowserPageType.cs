@@ -1,0 +1,11 @@
+namespace IXVORIX.Pages
+{
+    public enum BrowserPageType
+    {
+        OneNewsDetail,
+        Billboard,
+        OutgoingLogistic,
+        GoogleMapSelftake,
+        GoogleMapOnePoint
+    }
+}

@@ -1,0 +1,241 @@
+// Stands in for the phone's main (UI) thread and its message loop (Android Looper): one main thread with its own
+// SynchronizationContext; Device.BeginInvokeOnMainThread, Device.StartTimer and MainThread.BeginInvokeOnMainThread post here.
+// Settle() runs the queued work and due timers until the app is idle.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Xamarin.Forms.Internals
+{
+    public static class MainLoop
+    {
+        // Idle: nothing queued, no HTTP request in flight and nothing run for QuietMs; while an async void method
+        // started on the main thread is still running (awaiting), wait for it up to LongQuietMs of quiet.
+        const int QuietMs = 80;
+        const int LongQuietMs = 2500;
+        const int LimitMs = 15000;
+
+        class Timer
+        {
+            public long Due;
+            public TimeSpan Interval;
+            public Func<bool> Callback;
+        }
+
+        static readonly object gate = new object();
+        static readonly Queue<Action> queue = new Queue<Action>();
+        static readonly List<Timer> timers = new List<Timer>();
+        static readonly Stopwatch clock = Stopwatch.StartNew();
+        static Thread mainThread;
+        static long lastActivity;
+        static int httpInFlight;
+        static int asyncOps;
+        static bool watching;
+
+        /// <summary>Called with an exception thrown by work run on the main thread (the text phone prints it).</summary>
+        internal static Action<Exception> Error;
+
+        /// <summary>True while the app waits for a person (an open dialog): Settle then stops waiting for async methods.</summary>
+        internal static Func<bool> WaitingForPerson;
+
+        public static bool IsMainThread => Thread.CurrentThread == mainThread;
+
+        public static void Init()
+        {
+            lock (gate)
+            {
+                mainThread = Thread.CurrentThread;
+                queue.Clear();
+                timers.Clear();
+                asyncOps = 0;
+                lastActivity = clock.ElapsedMilliseconds;
+                if (!watching)
+                {
+                    watching = true;
+                    DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+                }
+            }
+            SynchronizationContext.SetSynchronizationContext(new MainLoopContext());
+        }
+
+        public static void Post(Action a)
+        {
+            lock (gate)
+            {
+                queue.Enqueue(a);
+                lastActivity = clock.ElapsedMilliseconds;
+                Monitor.PulseAll(gate);
+            }
+        }
+
+        public static void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            lock (gate)
+            {
+                timers.Add(new Timer { Due = clock.ElapsedMilliseconds + (long)interval.TotalMilliseconds, Interval = interval, Callback = callback });
+                Monitor.PulseAll(gate);
+            }
+        }
+
+        public static void Settle()
+        {
+            if (SynchronizationContext.Current is not MainLoopContext && IsMainThread)
+            {
+                SynchronizationContext.SetSynchronizationContext(new MainLoopContext());
+            }
+            long start;
+            lock (gate)
+            {
+                start = lastActivity = clock.ElapsedMilliseconds;
+            }
+            while (true)
+            {
+                Action next = null;
+                Timer due = null;
+                lock (gate)
+                {
+                    long now = clock.ElapsedMilliseconds;
+                    if (queue.Count > 0)
+                    {
+                        next = queue.Dequeue();
+                    }
+                    else
+                    {
+                        due = timers.Find(t => t.Due <= now);
+                        if (due == null)
+                        {
+                            long quiet = now - lastActivity;
+                            bool waiting = WaitingForPerson != null && WaitingForPerson();
+                            bool idle = httpInFlight <= 0 && quiet >= QuietMs && (asyncOps <= 0 || waiting || quiet >= LongQuietMs);
+                            if (idle || now - start >= LimitMs)
+                            {
+                                return;
+                            }
+                            Monitor.Wait(gate, 10);
+                            continue;
+                        }
+                        timers.Remove(due);
+                    }
+                }
+                if (next != null)
+                {
+                    Run(next);
+                    lock (gate)
+                    {
+                        lastActivity = clock.ElapsedMilliseconds;
+                    }
+                }
+                else
+                {
+                    bool again = false;
+                    Run(() => again = due.Callback());
+                    if (again)
+                    {
+                        lock (gate)
+                        {
+                            due.Due = clock.ElapsedMilliseconds + (long)due.Interval.TotalMilliseconds;
+                            timers.Add(due);
+                        }
+                    }
+                }
+            }
+        }
+
+        static void Run(Action a)
+        {
+            try
+            {
+                a();
+            }
+            catch (Exception e)
+            {
+                if (Error != null)
+                {
+                    Error(e);
+                }
+                else
+                {
+                    Console.Error.WriteLine(e);
+                }
+            }
+        }
+
+        static void Http(int delta)
+        {
+            lock (gate)
+            {
+                httpInFlight += delta;
+                lastActivity = clock.ElapsedMilliseconds;
+                Monitor.PulseAll(gate);
+            }
+        }
+
+        class MainLoopContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => MainLoop.Post(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (IsMainThread)
+                {
+                    d(state);
+                    return;
+                }
+                using (var done = new ManualResetEventSlim())
+                {
+                    MainLoop.Post(() =>
+                    {
+                        try
+                        {
+                            d(state);
+                        }
+                        finally
+                        {
+                            done.Set();
+                        }
+                    });
+                    done.Wait();
+                }
+            }
+
+            public override void OperationStarted() => Interlocked.Increment(ref asyncOps);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref asyncOps);
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
+        // Counts the HTTP requests in flight through System.Net.Http's diagnostic events (one "Request" and one "Response" per send).
+        class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                {
+                    listener.Subscribe(this, name => name == "System.Net.Http.Request" || name == "System.Net.Http.Response");
+                }
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.Request")
+                {
+                    Http(1);
+                }
+                else if (e.Key == "System.Net.Http.Response")
+                {
+                    Http(-1);
+                }
+            }
+
+            public void OnCompleted()
+            {
+            }
+
+            public void OnError(Exception error)
+            {
+            }
+        }
+    }
+}
