@@ -43,14 +43,19 @@ namespace IXVORIX.Backend
             var m = S.Login(r.Str("user_name", "username", "login", "email"), r.Str("password", "pw", "userpassword"));
             if (m == null)
                 return Err("40001", "用戶名或密碼錯誤");
+            S.Sessions[r.Str("device_id") ?? ""] = m.user_id;
             return Ok(new JArray(new JObject
             {
                 ["user_id"] = m.user_id, ["user_name"] = m.user_name, ["user_tel"] = m.tel, ["user_warehouse_id"] = m.warehouse_id
             }));
         }
 
-        /// <summary>Logging a device out always succeeds, also for a member since deleted.</summary>
-        JObject Logout(Req r) => Ok("");
+        /// <summary>Logging a device out ends its session; it always succeeds, also for a member since deleted.</summary>
+        JObject Logout(Req r)
+        {
+            S.Sessions.Remove(r.Str("device_id") ?? "");
+            return Ok("");
+        }
 
         JObject AccountInfo(Req r, Member m)
         {
@@ -206,6 +211,8 @@ namespace IXVORIX.Backend
             if (bad != null)
                 return bad;
             S.members.Remove(m);
+            foreach (var device in S.Sessions.Where(x => x.Value == m.user_id).Select(x => x.Key).ToList())
+                S.Sessions.Remove(device);
             return Ok("");
         }
     }

@@ -215,7 +215,11 @@ namespace IXVORIX.Backend
                     : null;
                 if (reason != null)
                     return new Quote { Error = Err("10031", "商品不能購買", new JObject { ["stock_code"] = line.stock_code, ["unavailable_reason"] = reason }) };
-                if (line.qty > item.stock_qty)
+            }
+            foreach (var u in Used(lines))
+            {
+                var item = S.Item(u.Key);
+                if (item != null && u.Value > item.stock_qty)
                     return new Quote { Error = Err("10032", "商品在庫數量不足", new JObject
                     {
                         ["stock_code"] = item.stock_code, ["stock_qty"] = item.stock_qty.ToString(), ["name_zh"] = item.zh, ["name_en"] = item.en
@@ -280,6 +284,16 @@ namespace IXVORIX.Backend
             return q;
         }
 
+        /// <summary>The units of each stock item the lines take: their own, and those inside the bundles they order.</summary>
+        Dictionary<string, int> Used(List<OrderLine> lines)
+        {
+            var used = new Dictionary<string, int>();
+            foreach (var l in lines)
+                foreach (var part in new[] { new OrderLine { stock_code = l.stock_code, qty = 1 } }.Concat(S.Item(l.stock_code)?.bundle ?? new List<OrderLine>()))
+                    used[part.stock_code] = used.GetValueOrDefault(part.stock_code) + part.qty * l.qty;
+            return used;
+        }
+
         JObject StockLineJson(OrderLine l)
         {
             var i = S.Item(l.stock_code);
@@ -310,8 +324,8 @@ namespace IXVORIX.Backend
             S.orders.Add(o);
             foreach (var p in S.parcels.Where(p => o.parcels.Contains(p.incoming_parcel_id)))
                 p.status = "3";
-            foreach (var l in o.stock)
-                S.Item(l.stock_code).stock_qty -= l.qty;
+            foreach (var u in Used(o.stock))
+                S.Item(u.Key).stock_qty -= u.Value;
             q.Coupon?.used_by.Add(m.user_id);
             return Ok(new JObject { ["parcel_id"] = o.parcel_id, ["parcel_order_id"] = o.parcel_order_id, ["fee"] = State.F(o.fee.Value) });
         }

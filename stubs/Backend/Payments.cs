@@ -71,14 +71,20 @@ namespace IXVORIX.Backend
                 return NoOrder(r);
             return Ok(new JArray(S.payment_options.Select(p =>
             {
-                var amount = o.fee.Value * p.rate;
-                var handling = Math.Round(amount * p.handling_rate, 2);
+                var (amount, handling) = Charge(o, p);
                 return new JObject
                 {
                     ["name"] = p.name, ["total_fee"] = State.F(amount + handling), ["base_fee"] = State.F(amount), ["handling_fee"] = State.F(handling),
                     ["rate"] = State.F(p.rate), ["currency"] = p.currency, ["available"] = p.available, ["message"] = p.message
                 };
             })));
+        }
+
+        /// <summary>What the order costs in the option's currency, and the handling fee on top.</summary>
+        static (double amount, double handling) Charge(Order o, PaymentOption p)
+        {
+            var amount = o.fee.Value * p.rate;
+            return (amount, Math.Round(amount * p.handling_rate, 2));
         }
 
         JObject NotifyPaid(Req r, Member m)
@@ -117,12 +123,14 @@ namespace IXVORIX.Backend
             var o = S.orders.FirstOrDefault(x => x.parcel_id == parcelId && (uid == null || x.user_id == uid));
             if (o == null)
                 return NoOrder(r);
+            var option = S.payment_options.First(p => p.name == "ALIPAYHK");
+            var (amount, handling) = Charge(o, option);
             var trade = "ALI" + o.parcel_id + S.NewId();
             S.AlipayOrders[trade] = o.parcel_id;
             return Ok(new JObject
             {
                 ["out_trade_no"] = trade,
-                ["orderInfo"] = "out_trade_no=" + trade + "&subject=IXVORIX " + o.parcel_order_id + "&total_fee=" + State.F(o.fee.Value) + "&currency=RMB"
+                ["orderInfo"] = "out_trade_no=" + trade + "&subject=IXVORIX " + o.parcel_order_id + "&total_fee=" + State.F(amount + handling) + "&currency=" + option.currency
             });
         }
 

@@ -178,6 +178,8 @@ namespace IXVORIX.Backend
         /// <summary>Codes sent so far, newest last; SmsLog holds every text "sent" as (tel, text).</summary>
         [JsonIgnore] public List<SmsCode> SmsCodes = new List<SmsCode>();
         [JsonIgnore] public List<KeyValuePair<string, string>> SmsLog = new List<KeyValuePair<string, string>>();
+        /// <summary>Devices logged in: device_id -> user_id (login adds, logout and account deletion end it).</summary>
+        [JsonIgnore] public Dictionary<string, string> Sessions = new Dictionary<string, string>();
         /// <summary>Billing stand-ins' records: Alipay out_trade_no and PayDollar order_ref -> parcel_id (never paid).</summary>
         [JsonIgnore] public Dictionary<string, string> AlipayOrders = new Dictionary<string, string>(), PayDollarOrders = new Dictionary<string, string>();
         /// <summary>Moves the server's clock (SMS expiry, storage days) for tests.</summary>
@@ -300,7 +302,7 @@ namespace IXVORIX.Backend
             o.payment_weight = o.payment_weight ?? OrderWeight(o);
             var tier = locker?.tier ?? (ship.fees.ContainsKey("0") ? 0 : TierOf(r));
             o.fee = o.fee ?? ShipFee(ship, o.payment_weight.Value, tier, ship.selftake == "1" ? "" : r.area)
-                + o.parcels.Sum(id => parcels.First(p => p.incoming_parcel_id == id).extra_amount);
+                + o.parcels.Sum(id => parcels.First(p => p.incoming_parcel_id == id).extra_amount) + o.stock.Sum(l => Item(l.stock_code).price * l.qty);
         }
     }
 }

@@ -38,12 +38,20 @@ namespace Xamarin.Forms.Platform.TextPhone
         readonly TextWriter output;
         readonly StringBuilder printed = new StringBuilder();
         readonly List<Request> requests = new List<Request>();
+        InputView focused;
 
         /// <summary>Becomes the phone (Phone.Current) the stand-ins talk to, printing to <paramref name="output"/>.</summary>
         public TextPhone(TextWriter output)
         {
             this.output = output;
             Phone.Current = this;
+            // A new phone starts from a clean platform: no popups, push handlers, badge, loading or subscribers of an
+            // app started before it in this process.
+            PopupNavigation.Instance = new PopupNavigation();
+            CrossAzurePushNotification.Current = new CrossAzurePushNotification();
+            Plugin.Badge.CrossBadge.Current = new Plugin.Badge.CrossBadge();
+            Acr.UserDialogs.UserDialogs.Instance = new Acr.UserDialogs.UserDialogs();
+            MessagingCenter.Clear();
             MainLoop.Error = e => Print("! exception: " + Describe(e));
             MainLoop.WaitingForPerson = () =>
             {
@@ -209,16 +217,29 @@ namespace Xamarin.Forms.Platform.TextPhone
                         var hit = Find(key, v => v is InputView);
                         if (hit != null)
                         {
-                            ((InputView)hit.View).Text = text;
+                            // A person taps into the field first: it takes the focus (and the keyboard) from the one that had it.
+                            if (focused != null && focused != hit.View)
+                            {
+                                focused.Unfocus();
+                            }
+                            focused = (InputView)hit.View;
+                            focused.Focus();
+                            focused.Text = text;
                         }
                         break;
                     }
                 case "enter":
                     {
-                        var hit = Find(rest, v => v is Entry || v is SearchBar);
+                        var hit = Find(rest, v => v is Entry || v is SearchBar || v is Editor);
+                        // The keyboard's done (search) key: the field loses the focus, then Completed (search) fires.
+                        hit?.View.Unfocus();
                         if (hit != null && hit.View is SearchBar)
                         {
                             ((SearchBar)hit.View).OnSearchButtonPressed();
+                        }
+                        else if (hit != null && hit.View is Editor)
+                        {
+                            ((Editor)hit.View).SendCompleted();
                         }
                         else if (hit != null)
                         {

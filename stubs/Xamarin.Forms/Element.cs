@@ -264,6 +264,17 @@ namespace Xamarin.Forms
         public View()
         {
             var list = new ObservableCollection<IGestureRecognizer>();
+            list.CollectionChanged += (s, e) =>
+            {
+                foreach (var g in e.OldItems ?? new object[0])
+                {
+                    RemoveLogicalChild(g as Element);
+                }
+                foreach (var g in e.NewItems ?? new object[0])
+                {
+                    AddLogicalChild(g as Element);
+                }
+            };
             GestureRecognizers = list;
         }
 

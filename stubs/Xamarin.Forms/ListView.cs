@@ -248,9 +248,17 @@ namespace Xamarin.Forms
             return Items().IndexOf(item);
         }
 
+        // As Xamarin.Forms does, a change made off the main thread is handed to the main thread.
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            Realize();
+            if (Internals.MainLoop.IsMainThread)
+            {
+                Realize();
+            }
+            else
+            {
+                Device.BeginInvokeOnMainThread(Realize);
+            }
         }
 
         // Every item shown on the text phone's screen is visible: ItemAppearing is raised (after the current work, as a

@@ -11,10 +11,12 @@ namespace Xamarin.Forms.Internals
     public static class MainLoop
     {
         // Idle: nothing queued, no HTTP request in flight and nothing run for QuietMs; while an async void method
-        // started on the main thread is still running (awaiting), wait for it up to LongQuietMs of quiet.
+        // started on the main thread is still running (awaiting), wait for it up to LongQuietMs of quiet, and no longer than
+        // AsyncLimitMs in all (a loop such as `while (open) await Task.Delay(1000)` is never quiet).
         const int QuietMs = 80;
         const int LongQuietMs = 2500;
         const int LimitMs = 15000;
+        const int AsyncLimitMs = 5000;
 
         class Timer
         {
@@ -32,6 +34,9 @@ namespace Xamarin.Forms.Internals
         static int httpInFlight;
         static int asyncOps;
         static bool watching;
+        // Init starts a new generation: work posted through an older generation's context (an app started before, whose
+        // process would be gone on a phone) is dropped.
+        static int generation;
 
         /// <summary>Called with an exception thrown by work run on the main thread (the text phone prints it).</summary>
         internal static Action<Exception> Error;
@@ -46,6 +51,7 @@ namespace Xamarin.Forms.Internals
             lock (gate)
             {
                 mainThread = Thread.CurrentThread;
+                generation++;
                 queue.Clear();
                 timers.Clear();
                 asyncOps = 0;
@@ -107,7 +113,7 @@ namespace Xamarin.Forms.Internals
                         {
                             long quiet = now - lastActivity;
                             bool waiting = WaitingForPerson != null && WaitingForPerson();
-                            bool idle = httpInFlight <= 0 && quiet >= QuietMs && (asyncOps <= 0 || waiting || quiet >= LongQuietMs);
+                            bool idle = httpInFlight <= 0 && quiet >= QuietMs && (asyncOps <= 0 || waiting || quiet >= LongQuietMs || now - start >= AsyncLimitMs);
                             if (idle || now - start >= LimitMs)
                             {
                                 return;
@@ -173,7 +179,17 @@ namespace Xamarin.Forms.Internals
 
         class MainLoopContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => MainLoop.Post(() => d(state));
+            readonly int made = generation;
+
+            bool Current => made == generation;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                if (Current)
+                {
+                    MainLoop.Post(() => d(state));
+                }
+            }
 
             public override void Send(SendOrPostCallback d, object state)
             {
@@ -199,9 +215,21 @@ namespace Xamarin.Forms.Internals
                 }
             }
 
-            public override void OperationStarted() => Interlocked.Increment(ref asyncOps);
+            public override void OperationStarted()
+            {
+                if (Current)
+                {
+                    Interlocked.Increment(ref asyncOps);
+                }
+            }
 
-            public override void OperationCompleted() => Interlocked.Decrement(ref asyncOps);
+            public override void OperationCompleted()
+            {
+                if (Current)
+                {
+                    Interlocked.Decrement(ref asyncOps);
+                }
+            }
 
             public override SynchronizationContext CreateCopy() => this;
         }

@@ -91,12 +91,13 @@ namespace Xamarin.Forms
 
         public Task<Page> PopAsync()
         {
-            return Nav().PopAsync();
+            return PopAsync(true);
         }
 
+        // A page not yet pushed anywhere (a constructor checking the login) has nothing to pop: null, as in Xamarin.Forms.
         public Task<Page> PopAsync(bool animated)
         {
-            return Nav().PopAsync(animated);
+            return owner.Parent == null && FindNavigationPage() == null ? Task.FromResult<Page>(null) : Nav().PopAsync(animated);
         }
 
         public Task PopToRootAsync()

@@ -177,6 +177,15 @@ namespace Xamarin.Forms
 
         static readonly List<Subscription> subscriptions = new List<Subscription>();
 
+        // A new phone (the text phone) starts with no subscribers.
+        internal static void Clear()
+        {
+            lock (subscriptions)
+            {
+                subscriptions.Clear();
+            }
+        }
+
         public static void Send<TSender>(TSender sender, string message) where TSender : class
         {
             Deliver(typeof(TSender), null, sender, message, null);
@@ -332,8 +341,9 @@ namespace Xamarin.Forms
 
     public sealed class TapGestureRecognizer : GestureRecognizer
     {
-        public ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
+        // Bindable ({Binding} in item templates): the recognizer is a logical child of its view and takes its BindingContext.
+        public ICommand Command { get { return GetField<ICommand>(); } set { SetField(value); } }
+        public object CommandParameter { get { return GetField<object>(); } set { SetField(value); } }
         public int NumberOfTapsRequired { get; set; } = 1;
 
         public event EventHandler Tapped;

@@ -64,11 +64,22 @@ namespace IXVORIX.Tests
             return Screen;
         }
 
+        /// <summary>Shows the screen again until it holds the text: for work the app runs on its own timers (bounded).</summary>
+        public string WaitFor(string text, int milliseconds = 15000)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!Do("show").Contains(text) && clock.ElapsedMilliseconds < milliseconds)
+            {
+                Thread.Sleep(200);
+            }
+            return Screen;
+        }
+
         public void Login(string user = "demo", string password = "demo1234")
         {
-            Do("tab 會員", "tap btn_login");
-            Do("type et_username " + user, "type et_password " + password, "tap btn_login");
-            Assert.Contains(user, Screen);
+            Do("tab 會員", "tap sl_Login");
+            Do("type et_UserName " + user, "type et_UserPassword " + password, "tap Btn_Login");
+            Assert.Contains("Label lb_member_name \"" + user + "\"", Screen);
         }
 
         /// <summary>Runs a test on a thread of its own, which becomes the app's main thread (as in the start program),

@@ -118,7 +118,7 @@ namespace IXVORIX.Pages
             bool openBrowser = BookManager.DynamicParameters.BillboardObjectList[id].openBrowser == "1";
 
             JObject js = new JObject {
-                {"Link", new JValue(link) }
+                {"link", new JValue(link) }
             };
 
             if (openBrowser)

@@ -61,7 +61,7 @@ namespace Acr.UserDialogs
         readonly object gate = new object();
         bool loading;
 
-        public static UserDialogs Instance { get; } = new UserDialogs();
+        public static UserDialogs Instance { get; internal set; } = new UserDialogs();
 
         public void ShowLoading(string title = null, MaskType? maskType = null)
         {

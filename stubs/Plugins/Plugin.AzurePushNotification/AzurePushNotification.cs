@@ -41,7 +41,7 @@ namespace Plugin.AzurePushNotification
 {
     public class CrossAzurePushNotification
     {
-        public static CrossAzurePushNotification Current { get; } = new CrossAzurePushNotification();
+        public static CrossAzurePushNotification Current { get; internal set; } = new CrossAzurePushNotification();
 
         public event EventHandler<AzurePushNotificationDataEventArgs> OnNotificationReceived;
         public event EventHandler<AzurePushNotificationResponseEventArgs> OnNotificationOpened;

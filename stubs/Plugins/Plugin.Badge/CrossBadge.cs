@@ -7,7 +7,7 @@ namespace Plugin.Badge
     {
         int badge;
 
-        public static CrossBadge Current { get; } = new CrossBadge();
+        public static CrossBadge Current { get; internal set; } = new CrossBadge();
 
         public void SetBadge(int badgeNumber)
         {

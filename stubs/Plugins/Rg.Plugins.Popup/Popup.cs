@@ -46,7 +46,7 @@ namespace Rg.Plugins.Popup.Services
     {
         readonly List<PopupPage> stack = new List<PopupPage>();
 
-        public static PopupNavigation Instance { get; } = new PopupNavigation();
+        public static PopupNavigation Instance { get; internal set; } = new PopupNavigation();
 
         /// <summary>The popups shown, the top one last.</summary>
         public IReadOnlyList<PopupPage> PopupStack
@@ -54,8 +54,13 @@ namespace Rg.Plugins.Popup.Services
             get { return stack.AsReadOnly(); }
         }
 
+        // As the plugin does, a push from another thread is done on the main thread.
         public Task PushAsync(PopupPage page, bool animate = true)
         {
+            if (!Xamarin.Forms.Internals.MainLoop.IsMainThread)
+            {
+                return Device.InvokeOnMainThreadAsync(() => PushAsync(page, animate));
+            }
             stack.Add(page);
             page.SendAppearing();
             return Task.CompletedTask;

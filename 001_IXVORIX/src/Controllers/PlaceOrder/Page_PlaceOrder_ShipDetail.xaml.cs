@@ -156,7 +156,7 @@ namespace IXVORIX.Pages.PlaceOrder
                           JObject post = JObject.FromObject(new
                           {
                               ship_name = placeOrderObject.AvailableShipObject.ship_name,
-                              google_ship_id = google_ship_id,
+                              ship_id = google_ship_id,
                           });
 
 

@@ -98,7 +98,7 @@ namespace IXVORIX.Pages
                 {
                     news_id = item.news_id,
                     is_hot_news = item.is_hot_news,
-                    title= item.title,
+                    news_title= item.title,
                 };
                 await Navigation.PushAsync(new IXVORIX.Pages.Page_Browser(IXVORIX.Pages.BrowserPageType.OneNewsDetail, JObject.FromObject(myParams)));
                 ((ListView)sender).SelectedItem = null;

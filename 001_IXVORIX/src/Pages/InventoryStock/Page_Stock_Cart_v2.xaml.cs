@@ -353,7 +353,7 @@ namespace IXVORIX.Pages.InventoryStock
                 totalAmount += stockItemPanels[i].Amount;
                 try
                 {
-                    totalPayWeight += double.Parse(stockItemPanels[i].stockItem.payment_weight);
+                    totalPayWeight += double.Parse(stockItemPanels[i].stockItem.payment_weight) * stockItemPanels[i].Amount;
                 }
                 catch { }
             }

@@ -67,7 +67,7 @@ namespace IXVORIX.Pages.ManageAddress
         {
             InitializeComponent();
             Libs.PageInit(this);
-            Title = BookManager.CurrentBook.Add = BookManager.VocabSpace + BookManager.CurrentBook.Recipient;
+            Title = BookManager.CurrentBook.Add + BookManager.VocabSpace + BookManager.CurrentBook.Recipient;
 
             this.oldAddressObjForEditRecord = oldAddressObjForEditRecord;
             lb_top.Text = lang.BasicInfo;
