@@ -12,11 +12,14 @@ namespace Xamarin.Forms.Internals
     {
         // Idle: nothing queued, no HTTP request in flight and nothing run for QuietMs; while an async void method
         // started on the main thread is still running (awaiting), wait for it up to LongQuietMs of quiet, and no longer than
-        // AsyncLimitMs in all (a loop such as `while (open) await Task.Delay(1000)` is never quiet).
+        // AsyncLimitMs in all, or EarlierAsyncLimitMs for one started before the command being settled (each Settle ends by
+        // giving the main thread a fresh context, which counts the next command's own): a loop such as
+        // `while (open) await Task.Delay(1000)` is never quiet, and a person sees what it shows for a few seconds only.
         const int QuietMs = 80;
         const int LongQuietMs = 2500;
-        const int LimitMs = 15000;
         const int AsyncLimitMs = 5000;
+        const int EarlierAsyncLimitMs = 3000;
+        const int LimitMs = 15000;
 
         class Timer
         {
@@ -90,6 +93,22 @@ namespace Xamarin.Forms.Internals
             {
                 SynchronizationContext.SetSynchronizationContext(new MainLoopContext());
             }
+            var context = SynchronizationContext.Current as MainLoopContext;
+            try
+            {
+                Drain(context);
+            }
+            finally
+            {
+                if (IsMainThread)
+                {
+                    SynchronizationContext.SetSynchronizationContext(new MainLoopContext());
+                }
+            }
+        }
+
+        static void Drain(MainLoopContext context)
+        {
             long start;
             lock (gate)
             {
@@ -113,7 +132,9 @@ namespace Xamarin.Forms.Internals
                         {
                             long quiet = now - lastActivity;
                             bool waiting = WaitingForPerson != null && WaitingForPerson();
-                            bool idle = httpInFlight <= 0 && quiet >= QuietMs && (asyncOps <= 0 || waiting || quiet >= LongQuietMs || now - start >= AsyncLimitMs);
+                            int own = context == null ? 0 : context.Ops;
+                            bool busy = (own > 0 && now - start < AsyncLimitMs) || (asyncOps > own && now - start < EarlierAsyncLimitMs);
+                            bool idle = httpInFlight <= 0 && quiet >= QuietMs && (!busy || waiting || quiet >= LongQuietMs);
                             if (idle || now - start >= LimitMs)
                             {
                                 return;
@@ -180,6 +201,10 @@ namespace Xamarin.Forms.Internals
         class MainLoopContext : SynchronizationContext
         {
             readonly int made = generation;
+            int ops;
+
+            /// <summary>The async void methods started on this context and still running.</summary>
+            public int Ops => Volatile.Read(ref ops);
 
             bool Current => made == generation;
 
@@ -219,6 +244,7 @@ namespace Xamarin.Forms.Internals
             {
                 if (Current)
                 {
+                    Interlocked.Increment(ref ops);
                     Interlocked.Increment(ref asyncOps);
                 }
             }
@@ -227,6 +253,7 @@ namespace Xamarin.Forms.Internals
             {
                 if (Current)
                 {
+                    Interlocked.Decrement(ref ops);
                     Interlocked.Decrement(ref asyncOps);
                 }
             }
