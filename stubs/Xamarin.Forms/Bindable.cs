@@ -10,15 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Xamarin.Forms
 {
-    public enum BindingMode
-    {
-        Default,
-        TwoWay,
-        OneWay,
-        OneWayToSource,
-        OneTime,
-    }
-
     public interface IValueConverter
     {
         object Convert(object value, Type targetType, object parameter, CultureInfo culture);
@@ -27,28 +18,14 @@ namespace Xamarin.Forms
 
     public sealed class BindableProperty
     {
-        public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
-        public delegate object CoerceValueDelegate(BindableObject bindable, object value);
-        public delegate object CreateDefaultValueDelegate(BindableObject bindable);
-
         public string PropertyName { get; private set; }
         public Type ReturnType { get; private set; }
         public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
-        public BindingMode DefaultBindingMode { get; private set; }
         public bool IsAttached { get; private set; }
         internal string Key { get { return IsAttached ? DeclaringType.Name + "." + PropertyName : PropertyName; } }
-        internal BindingPropertyChangedDelegate Changed;
-        internal BindingPropertyChangingDelegate Changing;
-        internal CoerceValueDelegate Coerce;
-        internal CreateDefaultValueDelegate DefaultCreator;
 
-        public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
+        public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null)
         {
             if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null)
             {
@@ -60,21 +37,12 @@ namespace Xamarin.Forms
                 ReturnType = returnType,
                 DeclaringType = declaringType,
                 DefaultValue = defaultValue,
-                DefaultBindingMode = defaultBindingMode,
-                Changed = propertyChanged,
-                Changing = propertyChanging,
-                Coerce = coerceValue,
-                DefaultCreator = defaultValueCreator,
             };
         }
 
-        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
+        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null)
         {
-            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue,
-                propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
+            var p = Create(propertyName, returnType, declaringType, defaultValue);
             p.IsAttached = true;
             return p;
         }
@@ -179,42 +147,19 @@ namespace Xamarin.Forms
             {
                 return v;
             }
-            if (property.DefaultCreator != null)
-            {
-                v = property.DefaultCreator(this);
-                values[property.Key] = v;
-                return v;
-            }
             return property.DefaultValue;
         }
 
         public void SetValue(BindableProperty property, object value)
         {
-            if (property.Coerce != null)
-            {
-                value = property.Coerce(this, value);
-            }
             var old = GetValue(property);
             if (Equals(old, value))
             {
                 return;
             }
-            property.Changing?.Invoke(this, old, value);
             OnPropertyChanging(property.PropertyName);
             values[property.Key] = value;
             OnPropertyChanged(property.PropertyName);
-            property.Changed?.Invoke(this, old, value);
-        }
-
-        public void ClearValue(BindableProperty property)
-        {
-            SetValue(property, property.DefaultValue);
-            values.Remove(property.Key);
-        }
-
-        public void SetBinding(BindableProperty targetProperty, BindingBase binding)
-        {
-            SetBinding(targetProperty.PropertyName, (Binding)binding, targetProperty);
         }
 
         internal void SetBinding(string targetName, Binding binding, BindableProperty property = null)
@@ -223,11 +168,6 @@ namespace Xamarin.Forms
             var e = new BindingExpression(this, targetName, property, binding);
             bindings[targetName] = e;
             e.Apply();
-        }
-
-        public void RemoveBinding(BindableProperty property)
-        {
-            RemoveBinding(property.PropertyName);
         }
 
         void RemoveBinding(string targetName)
@@ -241,45 +181,12 @@ namespace Xamarin.Forms
         }
     }
 
-    public static class BindableObjectExtensions
-    {
-        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
-            IValueConverter converter = null, string stringFormat = null)
-        {
-            self.SetBinding(targetProperty, new Binding(path, mode, converter, null, stringFormat));
-        }
-    }
-
-    public abstract class BindingBase
-    {
-        public BindingMode Mode { get; set; }
-        public string StringFormat { get; set; }
-        public object FallbackValue { get; set; }
-        public object TargetNullValue { get; set; }
-    }
-
-    public sealed class Binding : BindingBase
+    public sealed class Binding
     {
         public const string SelfPath = ".";
 
-        public Binding()
-        {
-        }
-
-        public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null,
-            string stringFormat = null, object source = null)
-        {
-            Path = path;
-            Mode = mode;
-            Converter = converter;
-            ConverterParameter = converterParameter;
-            StringFormat = stringFormat;
-            Source = source;
-        }
-
         public string Path { get; set; }
         public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
         public object Source { get; set; }
     }
 
@@ -343,15 +250,7 @@ namespace Xamarin.Forms
             var targetType = TargetType();
             if (Binding.Converter != null)
             {
-                value = Binding.Converter.Convert(value, targetType, Binding.ConverterParameter, CultureInfo.CurrentUICulture);
-            }
-            if (Binding.StringFormat != null)
-            {
-                value = string.Format(Binding.StringFormat, value);
-            }
-            if (value == null && Binding.TargetNullValue != null)
-            {
-                value = Binding.TargetNullValue;
+                value = Binding.Converter.Convert(value, targetType, null, CultureInfo.CurrentUICulture);
             }
             SetTarget(XamlValues.ConvertTo(value, targetType, targetName));
         }

@@ -32,8 +32,6 @@ namespace Xamarin.Forms
         internal Dictionary<string, object> NameScope;
 
         public string StyleId { get; set; }
-        public string AutomationId { get; set; }
-        public string ClassId { get; set; }
 
         public Element Parent
         {
@@ -98,6 +96,19 @@ namespace Xamarin.Forms
                 child.Parent = null;
             }
             OnChildRemoved(child);
+        }
+
+        // The Content setter of ContentView, ScrollView and ContentPage: the old content leaves the tree, the new one joins it.
+        internal void SetContent(View value)
+        {
+            var old = GetField<View>(null, "Content");
+            if (old == value)
+            {
+                return;
+            }
+            RemoveLogicalChild(old);
+            SetField(value, "Content");
+            AddLogicalChild(value);
         }
 
         internal void InheritBindingContext(object value)
@@ -186,11 +197,7 @@ namespace Xamarin.Forms
         public double MinimumHeightRequest { get { return GetField(-1.0); } set { SetField(value); } }
         public double TranslationX { get { return GetField(0.0); } set { SetField(value); } }
         public double TranslationY { get { return GetField(0.0); } set { SetField(value); } }
-        public double Scale { get { return GetField(1.0); } set { SetField(value); } }
-        public double ScaleX { get { return GetField(1.0); } set { SetField(value); } }
         public double ScaleY { get { return GetField(1.0); } set { SetField(value); } }
-        public double Rotation { get { return GetField(0.0); } set { SetField(value); } }
-        public bool InputTransparent { get { return GetField(false); } set { SetField(value); } }
         public bool IsFocused { get { return GetField(false); } private set { SetField(value); } }
 
         // No layout is computed. The phone's screen is 360 x 640: a view is as wide as requested, else as its parent
@@ -252,10 +259,6 @@ namespace Xamarin.Forms
                 IsFocused = false;
                 Unfocused?.Invoke(this, new FocusEventArgs(this, false));
             }
-        }
-
-        public void ForceLayout()
-        {
         }
     }
 

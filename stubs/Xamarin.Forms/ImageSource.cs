@@ -26,11 +26,6 @@ namespace Xamarin.Forms
             return new ResourceImageSource { Resource = resource };
         }
 
-        public static ImageSource FromStream(Func<Stream> stream)
-        {
-            return new StreamImageSource { Stream = token => Task.FromResult(stream()) };
-        }
-
         public static implicit operator ImageSource(string source)
         {
             Uri uri;
@@ -65,8 +60,6 @@ namespace Xamarin.Forms
     public sealed class UriImageSource : ImageSource
     {
         public Uri Uri { get; set; }
-        public bool CachingEnabled { get; set; } = true;
-        public TimeSpan CacheValidity { get; set; }
 
         public override string ToString()
         {
@@ -121,7 +114,6 @@ namespace Xamarin.Forms
     public class HtmlWebViewSource : WebViewSource
     {
         public string Html { get; set; }
-        public string BaseUrl { get; set; }
 
         public override string ToString()
         {

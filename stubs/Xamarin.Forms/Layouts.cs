@@ -53,15 +53,6 @@ namespace Xamarin.Forms
     {
         public Thickness Padding { get { return GetField(default(Thickness)); } set { SetField(value); } }
         public bool IsClippedToBounds { get { return GetField(false); } set { SetField(value); } }
-        public bool CascadeInputTransparent { get { return GetField(true); } set { SetField(value); } }
-
-        public void RaiseChild(View view)
-        {
-        }
-
-        public void LowerChild(View view)
-        {
-        }
     }
 
     [ContentProperty("Children")]
@@ -90,21 +81,7 @@ namespace Xamarin.Forms
     [ContentProperty("Content")]
     public class ContentView : Layout
     {
-        public View Content
-        {
-            get { return GetField<View>(); }
-            set
-            {
-                var old = Content;
-                if (old == value)
-                {
-                    return;
-                }
-                RemoveLogicalChild(old);
-                SetField(value);
-                AddLogicalChild(value);
-            }
-        }
+        public View Content { get { return GetField<View>(); } set { SetContent(value); } }
     }
 
     public class Frame : ContentView
@@ -117,7 +94,6 @@ namespace Xamarin.Forms
         public bool HasShadow { get { return GetField(true); } set { SetField(value); } }
         public float CornerRadius { get { return GetField(-1f); } set { SetField(value); } }
         public Color BorderColor { get { return GetField(Color.Default); } set { SetField(value); } }
-        public Color OutlineColor { get { return BorderColor; } set { BorderColor = value; } }
     }
 
     public class ScrolledEventArgs : EventArgs
@@ -135,21 +111,7 @@ namespace Xamarin.Forms
     [ContentProperty("Content")]
     public class ScrollView : Layout
     {
-        public View Content
-        {
-            get { return GetField<View>(); }
-            set
-            {
-                var old = Content;
-                if (old == value)
-                {
-                    return;
-                }
-                RemoveLogicalChild(old);
-                SetField(value);
-                AddLogicalChild(value);
-            }
-        }
+        public View Content { get { return GetField<View>(); } set { SetContent(value); } }
 
         public ScrollOrientation Orientation { get { return GetField(ScrollOrientation.Vertical); } set { SetField(value); } }
         public double ScrollX { get { return GetField(0.0); } private set { SetField(value); } }
@@ -253,19 +215,9 @@ namespace Xamarin.Forms
         public double RowSpacing { get { return GetField(6.0); } set { SetField(value); } }
         public double ColumnSpacing { get { return GetField(6.0); } set { SetField(value); } }
 
-        public static int GetRow(BindableObject bindable)
-        {
-            return (int)bindable.GetValue(RowProperty);
-        }
-
         public static void SetRow(BindableObject bindable, int value)
         {
             bindable.SetValue(RowProperty, value);
-        }
-
-        public static int GetColumn(BindableObject bindable)
-        {
-            return (int)bindable.GetValue(ColumnProperty);
         }
 
         public static void SetColumn(BindableObject bindable, int value)
@@ -273,19 +225,9 @@ namespace Xamarin.Forms
             bindable.SetValue(ColumnProperty, value);
         }
 
-        public static int GetRowSpan(BindableObject bindable)
-        {
-            return (int)bindable.GetValue(RowSpanProperty);
-        }
-
         public static void SetRowSpan(BindableObject bindable, int value)
         {
             bindable.SetValue(RowSpanProperty, value);
-        }
-
-        public static int GetColumnSpan(BindableObject bindable)
-        {
-            return (int)bindable.GetValue(ColumnSpanProperty);
         }
 
         public static void SetColumnSpan(BindableObject bindable, int value)

@@ -67,7 +67,6 @@ namespace Xamarin.Forms
         public string Text { get { return GetField<string>(); } set { SetField(value); } }
         public string Detail { get { return GetField<string>(); } set { SetField(value); } }
         public Color TextColor { get { return GetField(Color.Default); } set { SetField(value); } }
-        public Color DetailColor { get { return GetField(Color.Default); } set { SetField(value); } }
         public ICommand Command { get { return GetField<ICommand>(); } set { SetField(value); } }
     }
 
@@ -178,14 +177,10 @@ namespace Xamarin.Forms
         }
 
         public bool HasUnevenRows { get { return GetField(false); } set { SetField(value); } }
-        public int RowHeight { get { return GetField(-1); } set { SetField(value); } }
         public SeparatorVisibility SeparatorVisibility { get { return GetField(SeparatorVisibility.Default); } set { SetField(value); } }
         public Color SeparatorColor { get { return GetField(Color.Default); } set { SetField(value); } }
-        public bool IsPullToRefreshEnabled { get { return GetField(false); } set { SetField(value); } }
         public bool IsRefreshing { get { return GetField(false); } set { SetField(value); } }
-        public ICommand RefreshCommand { get { return GetField<ICommand>(); } set { SetField(value); } }
         public object Header { get { return GetField<object>(); } set { SetField(value); } }
-        public object Footer { get { return GetField<object>(); } set { SetField(value); } }
 
         /// <summary>The cells realized for the items of ItemsSource, in order.</summary>
         public IReadOnlyList<Cell> TemplatedItems
@@ -196,18 +191,6 @@ namespace Xamarin.Forms
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
-        public event EventHandler<ItemVisibilityEventArgs> ItemDisappearing;
-        public event EventHandler Refreshing;
-
-        public void BeginRefresh()
-        {
-            IsRefreshing = true;
-        }
-
-        public void EndRefresh()
-        {
-            IsRefreshing = false;
-        }
 
         public void ScrollTo(object item, ScrollToPosition position, bool animated)
         {

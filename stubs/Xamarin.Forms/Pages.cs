@@ -20,9 +20,7 @@ namespace Xamarin.Forms
 
         public string Title { get { return GetField<string>(); } set { SetField(value); } }
         public ImageSource IconImageSource { get { return GetField<ImageSource>(); } set { SetField(value); } }
-        public ImageSource BackgroundImageSource { get { return GetField<ImageSource>(); } set { SetField(value); } }
         public Thickness Padding { get { return GetField(default(Thickness)); } set { SetField(value); } }
-        public bool IsBusy { get { return GetField(false); } set { SetField(value); } }
         public IList<ToolbarItem> ToolbarItems { get; private set; }
 
         /// <summary>True between SendAppearing and SendDisappearing: the page is the one on screen (or holds it).</summary>
@@ -145,21 +143,7 @@ namespace Xamarin.Forms
     [ContentProperty("Content")]
     public class ContentPage : Page
     {
-        public View Content
-        {
-            get { return GetField<View>(); }
-            set
-            {
-                var old = Content;
-                if (old == value)
-                {
-                    return;
-                }
-                RemoveLogicalChild(old);
-                SetField(value);
-                AddLogicalChild(value);
-            }
-        }
+        public View Content { get { return GetField<View>(); } set { SetContent(value); } }
     }
 
     public class NavigationEventArgs : EventArgs
@@ -175,8 +159,6 @@ namespace Xamarin.Forms
     public class NavigationPage : Page
     {
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage), null);
 
         readonly List<Page> stack = new List<Page>();
 
@@ -217,29 +199,9 @@ namespace Xamarin.Forms
         public event EventHandler<NavigationEventArgs> Popped;
         public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
-        public static bool GetHasNavigationBar(BindableObject page)
-        {
-            return (bool)page.GetValue(HasNavigationBarProperty);
-        }
-
         public static void SetHasNavigationBar(BindableObject page, bool value)
         {
             page.SetValue(HasNavigationBarProperty, value);
-        }
-
-        public static bool GetHasBackButton(Page page)
-        {
-            return (bool)page.GetValue(HasBackButtonProperty);
-        }
-
-        public static void SetHasBackButton(Page page, bool value)
-        {
-            page.SetValue(HasBackButtonProperty, value);
-        }
-
-        public static void SetBackButtonTitle(BindableObject page, string value)
-        {
-            page.SetValue(BackButtonTitleProperty, value);
         }
 
         public Task PushAsync(Page page)
@@ -420,8 +382,6 @@ namespace Xamarin.Forms
     {
         public Color BarBackgroundColor { get { return GetField(Color.Default); } set { SetField(value); } }
         public Color BarTextColor { get { return GetField(Color.Default); } set { SetField(value); } }
-        public Color SelectedTabColor { get { return GetField(Color.Default); } set { SetField(value); } }
-        public Color UnselectedTabColor { get { return GetField(Color.Default); } set { SetField(value); } }
 
         public new IPlatformElementConfiguration<T, TabbedPage> On<T>() where T : IConfigPlatform
         {

@@ -9,16 +9,6 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    public enum TargetIdiom
-    {
-        Unsupported,
-        Phone,
-        Tablet,
-        Desktop,
-        TV,
-        Watch,
-    }
-
     public static class Device
     {
         public const string iOS = "iOS";
@@ -29,16 +19,6 @@ namespace Xamarin.Forms
         public static string RuntimePlatform
         {
             get { return Android; }
-        }
-
-        public static TargetIdiom Idiom
-        {
-            get { return TargetIdiom.Phone; }
-        }
-
-        public static bool IsInvokeRequired
-        {
-            get { return !MainLoop.IsMainThread; }
         }
 
         public static void BeginInvokeOnMainThread(Action action)
@@ -126,12 +106,6 @@ namespace Xamarin.Forms
         public static void Register<T, TImpl>() where T : class where TImpl : class, T
         {
             types[typeof(T)] = typeof(TImpl);
-        }
-
-        public static void RegisterSingleton<T>(T instance) where T : class
-        {
-            types[typeof(T)] = instance.GetType();
-            instances[typeof(T)] = instance;
         }
 
         public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
@@ -290,11 +264,6 @@ namespace Xamarin.Forms
         {
             execute(parameter);
         }
-
-        public void ChangeCanExecute()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     public sealed class Command<T> : Command
@@ -344,7 +313,6 @@ namespace Xamarin.Forms
         // Bindable ({Binding} in item templates): the recognizer is a logical child of its view and takes its BindingContext.
         public ICommand Command { get { return GetField<ICommand>(); } set { SetField(value); } }
         public object CommandParameter { get { return GetField<object>(); } set { SetField(value); } }
-        public int NumberOfTapsRequired { get; set; } = 1;
 
         public event EventHandler Tapped;
 
@@ -368,27 +336,11 @@ namespace Xamarin.Forms
             return Task.FromResult(true);
         }
 
-        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
-        {
-            view.Scale = scale;
-            return Task.FromResult(true);
-        }
-
         public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null)
         {
             view.TranslationX = x;
             view.TranslationY = y;
             return Task.FromResult(true);
-        }
-
-        public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
-        {
-            view.Rotation = rotation;
-            return Task.FromResult(true);
-        }
-
-        public static void CancelAnimations(VisualElement view)
-        {
         }
     }
 }

@@ -38,9 +38,7 @@ namespace Xamarin.Forms
         public static readonly Color Red = FromRgb(255, 0, 0);
         public static readonly Color IndianRed = FromRgb(205, 92, 92);
         public static readonly Color Green = FromRgb(0, 128, 0);
-        public static readonly Color Blue = FromRgb(0, 0, 255);
         public static readonly Color Yellow = FromRgb(255, 255, 0);
-        public static readonly Color Orange = FromRgb(255, 165, 0);
 
         public static Color FromRgb(int r, int g, int b)
         {
@@ -93,11 +91,6 @@ namespace Xamarin.Forms
                 return Default;
             }
             return FromRgba((int)((v >> 16) & 0xff), (int)((v >> 8) & 0xff), (int)(v & 0xff), (int)(v >> 24));
-        }
-
-        public Color MultiplyAlpha(double alpha)
-        {
-            return new Color(R, G, B, A * alpha);
         }
 
         public string ToHex()
@@ -176,8 +169,6 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness { get { return Left + Right; } }
-        public double VerticalThickness { get { return Top + Bottom; } }
 
         public static implicit operator Thickness(double uniformSize)
         {
@@ -240,9 +231,6 @@ namespace Xamarin.Forms
 
         public double Value { get; private set; }
         public GridUnitType GridUnitType { get; private set; }
-        public bool IsAbsolute { get { return GridUnitType == GridUnitType.Absolute; } }
-        public bool IsAuto { get { return GridUnitType == GridUnitType.Auto; } }
-        public bool IsStar { get { return GridUnitType == GridUnitType.Star; } }
 
         public static readonly GridLength Auto = new GridLength(1, GridUnitType.Auto);
         public static readonly GridLength Star = new GridLength(1, GridUnitType.Star);
@@ -279,13 +267,10 @@ namespace Xamarin.Forms
     {
         Vertical,
         Horizontal,
-        Both,
-        Neither,
     }
 
     public enum ScrollToPosition
     {
-        MakeVisible,
         Start,
         Center,
         End,
@@ -303,14 +288,12 @@ namespace Xamarin.Forms
     {
         None = 0,
         Bold = 1,
-        Italic = 2,
     }
 
     [Flags]
     public enum TextDecorations
     {
         None = 0,
-        Underline = 1,
         Strikethrough = 2,
     }
 
@@ -319,15 +302,12 @@ namespace Xamarin.Forms
         NoWrap,
         WordWrap,
         CharacterWrap,
-        HeadTruncation,
         TailTruncation,
-        MiddleTruncation,
     }
 
     public enum Aspect
     {
         AspectFit,
-        AspectFill,
         Fill,
     }
 
@@ -349,7 +329,6 @@ namespace Xamarin.Forms
     {
         public double FontSize { get; private set; }
         public FontAttributes FontAttributes { get; private set; }
-        public string FontFamily { get; private set; }
 
         public static Font SystemFontOfSize(double size, FontAttributes attributes = FontAttributes.None)
         {
@@ -377,7 +356,6 @@ namespace Xamarin.Forms
         public static Keyboard Chat { get; } = new Keyboard("Chat");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
         public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-        public static Keyboard Email { get; } = new Keyboard("Email");
         public static Keyboard Url { get; } = new Keyboard("Url");
 
         public override string ToString()
@@ -404,13 +382,8 @@ namespace Xamarin.Forms
         public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI * 0.5));
         public static readonly Easing SinIn = new Easing(x => 1 - Math.Cos(x * Math.PI * 0.5));
         public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2 + 0.5);
-        public static readonly Easing CubicIn = new Easing(x => x * x * x);
         public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1, 3) + 1);
         public static readonly Easing CubicInOut = new Easing(x => x < 0.5 ? Math.Pow(x * 2, 3) / 2 : (Math.Pow((x - 1) * 2, 3) + 2) / 2);
-        public static readonly Easing BounceOut = new Easing(x => x);
-        public static readonly Easing BounceIn = new Easing(x => x);
-        public static readonly Easing SpringIn = new Easing(x => x);
-        public static readonly Easing SpringOut = new Easing(x => x);
 
         public static implicit operator Easing(Func<double, double> func)
         {

@@ -71,9 +71,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public bool CanGoBack { get { return false; } }
-        public bool CanGoForward { get { return false; } }
-
         public event EventHandler<WebNavigatingEventArgs> Navigating;
         public event EventHandler<WebNavigatedEventArgs> Navigated;
 
@@ -107,19 +104,6 @@ namespace Xamarin.Forms
         {
             var phone = Internals.Phone.Current;
             return phone == null ? Task.FromResult<string>(null) : phone.Ask("javascript", Source == null ? null : Source.ToString(), script);
-        }
-
-        public void Eval(string script)
-        {
-            EvaluateJavaScriptAsync(script);
-        }
-
-        public void GoBack()
-        {
-        }
-
-        public void GoForward()
-        {
         }
 
         public void Reload()

@@ -490,26 +490,6 @@ namespace Xamarin.Forms.Xaml
             {
                 b.Converter = (IValueConverter)MarkupValue(v, typeof(IValueConverter), node, ctx);
             }
-            if (m.Named.TryGetValue("ConverterParameter", out v))
-            {
-                b.ConverterParameter = MarkupValue(v, typeof(object), node, ctx);
-            }
-            if (m.Named.TryGetValue("StringFormat", out v))
-            {
-                b.StringFormat = v;
-            }
-            if (m.Named.TryGetValue("Mode", out v))
-            {
-                b.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), v, true);
-            }
-            if (m.Named.TryGetValue("TargetNullValue", out v))
-            {
-                b.TargetNullValue = v;
-            }
-            if (m.Named.TryGetValue("Source", out v) && !(IsMarkup(v) && ParseMarkup(v).Name == "x:Reference"))
-            {
-                b.Source = MarkupValue(v, typeof(object), node, ctx);
-            }
             return b;
         }
 
