@@ -213,10 +213,19 @@ namespace Xamarin.Forms
             ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, index));
         }
 
+        // A list is read by index, as the real list view does: a page may add to it from a background task meanwhile.
         List<object> Items()
         {
             var list = new List<object>();
-            if (ItemsSource != null)
+            var indexed = ItemsSource as IList;
+            if (indexed != null)
+            {
+                for (var i = 0; i < indexed.Count; i++)
+                {
+                    list.Add(indexed[i]);
+                }
+            }
+            else if (ItemsSource != null)
             {
                 foreach (var item in ItemsSource)
                 {

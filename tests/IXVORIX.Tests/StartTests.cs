@@ -218,17 +218,25 @@ namespace IXVORIX.Tests
         {
             AppSession.Run(s =>
             {
-                var news = s.Do("tab 消息");
+                // the page adds news from a background task while the list is shown: no exception may reach the screen
+                string Do(string command)
+                {
+                    var screen = s.Do(command);
+                    Assert.DoesNotContain("! exception", screen);
+                    return screen;
+                }
+
+                var news = Do("tab 消息");
                 Assert.Contains("ListView lv_news 42 items", news);
                 Assert.DoesNotContain("NEW!", news);
 
                 s.Server.State.news.Add(new News { id = 43, title = "聖誕優惠 #43", content = "-", date = "2024-12-20 10:00", sort = "2", hot = "0" });
-                s.Do("tab 主選單");
-                news = s.Do("tab 消息");
+                Do("tab 主選單");
+                news = Do("tab 消息");
                 Assert.Contains("ListView lv_news 43 items", news);
                 Assert.Matches("#2\\s+CachedImage \\S+\\s+Label \"聖誕優惠 #43\"\\s+Label \"2024-12-20\"\\s+Label \"NEW!\"", news);
 
-                var page = s.Do("item lv_news 2");
+                var page = Do("item lv_news 2");
                 Assert.Contains("== Page_Browser \"聖誕優惠 #43\"", page);
                 Assert.Contains("act=redirect_one_news_webpage&news_id=43&is_hot_news=0", page);
             });
