@@ -61,7 +61,7 @@ namespace Xamarin.Forms.Platform.TextPhone
             }
         }
 
-        /// <summary>The page a person sees: the top popup, else the top modal page, else the main page (through navigation
+        /// <summary>The page a person sees: the top popup, else the main page (through navigation
         /// pages and the selected tab). <paramref name="tabs"/> is the tabbed page passed on the way, if any.</summary>
         public Page TopPage(out TabbedPage tabs)
         {
@@ -72,10 +72,6 @@ namespace Xamarin.Forms.Platform.TextPhone
                 return popups[popups.Count - 1];
             }
             var page = App == null ? null : App.MainPage;
-            if (page != null && page.Navigation.ModalStack.Count > 0)
-            {
-                page = page.Navigation.ModalStack[page.Navigation.ModalStack.Count - 1];
-            }
             while (page != null)
             {
                 if (page is NavigationPage)
@@ -250,7 +246,7 @@ namespace Xamarin.Forms.Platform.TextPhone
             if (v is Label)
             {
                 var label = (Label)v;
-                var text = label.Text ?? (label.FormattedText == null ? null : label.FormattedText.ToString());
+                var text = label.Text;
                 texts.Add(text);
                 return Quote(text);
             }

@@ -451,22 +451,15 @@ namespace Xamarin.Forms.Platform.TextPhone
                 }
                 return;
             }
-            // As the Android activity does: the page on top (the top modal page, else the main page) gets the back button;
+            // As the Android activity does: the main page gets the back button;
             // navigation and tabbed pages pass it to their current page and pop when it is not handled.
             var main = App.MainPage;
             if (main == null)
             {
                 return;
             }
-            var modals = main.Navigation.ModalStack;
-            var root = modals.Count > 0 ? modals[modals.Count - 1] : main;
-            if (root.SendBackButtonPressed())
+            if (main.SendBackButtonPressed())
             {
-                return;
-            }
-            if (modals.Count > 0)
-            {
-                main.Navigation.PopModalAsync();
                 return;
             }
             Print("(back on the first page: the app would close)");

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms Application: Current, MainPage, the modal stack, the lifecycle (SendStart/SendSleep/SendResume,
+// Stand-in for Xamarin.Forms Application: Current, MainPage, the lifecycle (SendStart/SendSleep/SendResume,
 // called by the text phone) and Properties kept in a JSON file so that they last from one start to the next.
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,6 @@ namespace Xamarin.Forms
         static Application current;
         IDictionary<string, object> properties;
         bool started;
-        internal readonly List<Page> ModalPages = new List<Page>();
 
         public Application()
         {
@@ -41,16 +40,10 @@ namespace Xamarin.Forms
                 {
                     return;
                 }
-                // As on Android, a new main page starts with an empty modal stack.
                 if (started)
                 {
-                    TopPage()?.SendDisappearing();
+                    old?.SendDisappearing();
                 }
-                foreach (var modal in ModalPages.ToArray())
-                {
-                    RemoveLogicalChild(modal);
-                }
-                ModalPages.Clear();
                 RemoveLogicalChild(old);
                 SetField(value);
                 AddLogicalChild(value);
@@ -105,7 +98,7 @@ namespace Xamarin.Forms
         {
             started = true;
             OnStart();
-            TopPage()?.SendAppearing();
+            MainPage?.SendAppearing();
         }
 
         /// <summary>The app goes to the background: OnSleep, and Properties are saved.</summary>
@@ -118,41 +111,6 @@ namespace Xamarin.Forms
         public void SendResume()
         {
             OnResume();
-        }
-
-        Page TopPage()
-        {
-            return ModalPages.Count > 0 ? ModalPages[ModalPages.Count - 1] : MainPage;
-        }
-
-        internal Task PushModal(Page page)
-        {
-            var old = TopPage();
-            ModalPages.Add(page);
-            AddLogicalChild(page);
-            if (started)
-            {
-                old?.SendDisappearing();
-                page.SendAppearing();
-            }
-            return Task.CompletedTask;
-        }
-
-        internal Task<Page> PopModal()
-        {
-            if (ModalPages.Count == 0)
-            {
-                return Task.FromResult<Page>(null);
-            }
-            var page = ModalPages[ModalPages.Count - 1];
-            ModalPages.RemoveAt(ModalPages.Count - 1);
-            if (started)
-            {
-                page.SendDisappearing();
-                TopPage()?.SendAppearing();
-            }
-            RemoveLogicalChild(page);
-            return Task.FromResult(page);
         }
     }
 }

@@ -56,8 +56,6 @@ namespace Xamarin.Forms
         internal bool bindingContextSet;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -89,17 +87,11 @@ namespace Xamarin.Forms
 
         protected virtual void OnBindingContextChanged()
         {
-            BindingContextChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
         }
 
         // Plain properties of the stand-in elements keep their values here, under their own name.
@@ -120,7 +112,6 @@ namespace Xamarin.Forms
             {
                 return false;
             }
-            OnPropertyChanging(name);
             values[name] = value;
             OnPropertyChanged(name);
             return true;
@@ -157,7 +148,6 @@ namespace Xamarin.Forms
             {
                 return;
             }
-            OnPropertyChanging(property.PropertyName);
             values[property.Key] = value;
             OnPropertyChanged(property.PropertyName);
         }

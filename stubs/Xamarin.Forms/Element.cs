@@ -233,14 +233,12 @@ namespace Xamarin.Forms
         internal void SendSizeAllocated()
         {
             OnSizeAllocated(Width, Height);
-            SizeChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
 
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
-        public event EventHandler SizeChanged;
 
         public bool Focus()
         {

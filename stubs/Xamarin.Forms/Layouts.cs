@@ -96,34 +96,17 @@ namespace Xamarin.Forms
         public Color BorderColor { get { return GetField(Color.Default); } set { SetField(value); } }
     }
 
-    public class ScrolledEventArgs : EventArgs
-    {
-        public ScrolledEventArgs(double x, double y)
-        {
-            ScrollX = x;
-            ScrollY = y;
-        }
-
-        public double ScrollX { get; private set; }
-        public double ScrollY { get; private set; }
-    }
-
     [ContentProperty("Content")]
     public class ScrollView : Layout
     {
         public View Content { get { return GetField<View>(); } set { SetContent(value); } }
 
         public ScrollOrientation Orientation { get { return GetField(ScrollOrientation.Vertical); } set { SetField(value); } }
-        public double ScrollX { get { return GetField(0.0); } private set { SetField(value); } }
         public double ScrollY { get { return GetField(0.0); } private set { SetField(value); } }
-
-        public event EventHandler<ScrolledEventArgs> Scrolled;
 
         public Task ScrollToAsync(double x, double y, bool animated)
         {
-            ScrollX = x;
             ScrollY = y;
-            Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
             return Task.CompletedTask;
         }
 

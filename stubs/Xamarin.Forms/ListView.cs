@@ -76,13 +76,6 @@ namespace Xamarin.Forms
         None,
     }
 
-    public enum ListViewCachingStrategy
-    {
-        RetainElement,
-        RecycleElement,
-        RecycleElementAndDataTemplate,
-    }
-
     public class ItemTappedEventArgs : EventArgs
     {
         public ItemTappedEventArgs(object group, object item, int itemIndex)
@@ -95,18 +88,6 @@ namespace Xamarin.Forms
         public object Group { get; private set; }
         public object Item { get; private set; }
         public int ItemIndex { get; private set; }
-    }
-
-    public class SelectedItemChangedEventArgs : EventArgs
-    {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex)
-        {
-            SelectedItem = selectedItem;
-            SelectedItemIndex = selectedItemIndex;
-        }
-
-        public object SelectedItem { get; private set; }
-        public int SelectedItemIndex { get; private set; }
     }
 
     public class ItemVisibilityEventArgs : EventArgs
@@ -125,14 +106,6 @@ namespace Xamarin.Forms
     {
         readonly List<Cell> cells = new List<Cell>();
         readonly List<object> appeared = new List<object>();
-
-        public ListView()
-        {
-        }
-
-        public ListView(ListViewCachingStrategy cachingStrategy)
-        {
-        }
 
         public IEnumerable ItemsSource
         {
@@ -164,22 +137,11 @@ namespace Xamarin.Forms
             }
         }
 
-        public object SelectedItem
-        {
-            get { return GetField<object>(); }
-            set
-            {
-                if (SetField(value) && value != null)
-                {
-                    ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(value, IndexOf(value)));
-                }
-            }
-        }
+        public object SelectedItem { get { return GetField<object>(); } set { SetField(value); } }
 
         public bool HasUnevenRows { get { return GetField(false); } set { SetField(value); } }
         public SeparatorVisibility SeparatorVisibility { get { return GetField(SeparatorVisibility.Default); } set { SetField(value); } }
         public Color SeparatorColor { get { return GetField(Color.Default); } set { SetField(value); } }
-        public bool IsRefreshing { get { return GetField(false); } set { SetField(value); } }
         public object Header { get { return GetField<object>(); } set { SetField(value); } }
 
         /// <summary>The cells realized for the items of ItemsSource, in order.</summary>
@@ -189,14 +151,13 @@ namespace Xamarin.Forms
         }
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-        public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
 
         public void ScrollTo(object item, ScrollToPosition position, bool animated)
         {
         }
 
-        /// <summary>A person taps item <paramref name="index"/>: it becomes SelectedItem (ItemSelected), then ItemTapped.</summary>
+        /// <summary>A person taps item <paramref name="index"/>: it becomes SelectedItem, then ItemTapped.</summary>
         public void SendItemTapped(int index)
         {
             var items = Items();

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms INavigation: an element's Navigation works on the NavigationPage that holds it
-// (push/pop/insert/remove, NavigationStack) and on the application's modal stack (ModalStack).
+// (push/pop/insert/remove, NavigationStack).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -9,17 +9,12 @@ namespace Xamarin.Forms
     public interface INavigation
     {
         IReadOnlyList<Page> NavigationStack { get; }
-        IReadOnlyList<Page> ModalStack { get; }
         Task PushAsync(Page page);
         Task PushAsync(Page page, bool animated);
         Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
         Task PopToRootAsync();
         Task PopToRootAsync(bool animated);
-        Task PushModalAsync(Page page);
-        Task PushModalAsync(Page page, bool animated);
-        Task<Page> PopModalAsync();
-        Task<Page> PopModalAsync(bool animated);
         void InsertPageBefore(Page page, Page before);
         void RemovePage(Page page);
     }
@@ -56,15 +51,6 @@ namespace Xamarin.Forms
             return n;
         }
 
-        static Application App()
-        {
-            if (Application.Current == null)
-            {
-                throw new InvalidOperationException("No Application");
-            }
-            return Application.Current;
-        }
-
         public IReadOnlyList<Page> NavigationStack
         {
             get
@@ -72,11 +58,6 @@ namespace Xamarin.Forms
                 var n = FindNavigationPage();
                 return n == null ? (IReadOnlyList<Page>)new Page[0] : new List<Page>(n.Stack);
             }
-        }
-
-        public IReadOnlyList<Page> ModalStack
-        {
-            get { return Application.Current == null ? (IReadOnlyList<Page>)new Page[0] : new List<Page>(Application.Current.ModalPages); }
         }
 
         public Task PushAsync(Page page)
@@ -108,26 +89,6 @@ namespace Xamarin.Forms
         public Task PopToRootAsync(bool animated)
         {
             return Nav().PopToRootAsync(animated);
-        }
-
-        public Task PushModalAsync(Page page)
-        {
-            return App().PushModal(page);
-        }
-
-        public Task PushModalAsync(Page page, bool animated)
-        {
-            return App().PushModal(page);
-        }
-
-        public Task<Page> PopModalAsync()
-        {
-            return App().PopModal();
-        }
-
-        public Task<Page> PopModalAsync(bool animated)
-        {
-            return App().PopModal();
         }
 
         public void InsertPageBefore(Page page, Page before)

@@ -76,15 +76,9 @@ namespace Xamarin.Forms
             return OnBackButtonPressed();
         }
 
-        // As on Android: a modal page on top closes itself; other pages leave the back button to the system.
+        // As on Android: a page leaves the back button to the system.
         protected virtual bool OnBackButtonPressed()
         {
-            var app = Application.Current;
-            if (app != null && app.ModalPages.Count > 0 && app.ModalPages[app.ModalPages.Count - 1] == this)
-            {
-                Navigation.PopModalAsync();
-                return true;
-            }
             return false;
         }
 
@@ -117,17 +111,6 @@ namespace Xamarin.Forms
             return Ask("actionsheet", title, null, all.ToArray());
         }
 
-        public async Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel",
-            string placeholder = null, int maxLength = -1, Keyboard keyboard = null, string initialValue = "")
-        {
-            var answer = await Ask("prompt", title, message, accept, cancel);
-            if (answer == null || answer == cancel)
-            {
-                return null;
-            }
-            return answer == accept ? initialValue : answer;
-        }
-
         static Task<string> Ask(string kind, string title, string message, params string[] buttons)
         {
             var phone = Phone.Current;
@@ -144,16 +127,6 @@ namespace Xamarin.Forms
     public class ContentPage : Page
     {
         public View Content { get { return GetField<View>(); } set { SetContent(value); } }
-    }
-
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page)
-        {
-            Page = page;
-        }
-
-        public Page Page { get; private set; }
     }
 
     public class NavigationPage : Page
@@ -180,11 +153,6 @@ namespace Xamarin.Forms
             get { return stack.Count == 0 ? null : stack[stack.Count - 1]; }
         }
 
-        public Page RootPage
-        {
-            get { return stack.Count == 0 ? null : stack[0]; }
-        }
-
         internal IReadOnlyList<Page> Stack
         {
             get { return stack; }
@@ -194,10 +162,6 @@ namespace Xamarin.Forms
         {
             get { return CurrentPage; }
         }
-
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
         public static void SetHasNavigationBar(BindableObject page, bool value)
         {
@@ -224,7 +188,6 @@ namespace Xamarin.Forms
                 old?.SendDisappearing();
                 page.SendAppearing();
             }
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -248,7 +211,6 @@ namespace Xamarin.Forms
                 CurrentPage.SendAppearing();
             }
             RemoveLogicalChild(page);
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             return Task.FromResult(page);
         }
 
@@ -276,7 +238,6 @@ namespace Xamarin.Forms
             {
                 RemoveLogicalChild(p);
             }
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
             return Task.CompletedTask;
         }
 
@@ -352,20 +313,12 @@ namespace Xamarin.Forms
                     old?.SendDisappearing();
                     value?.SendAppearing();
                 }
-                OnCurrentPageChanged();
-                CurrentPageChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
         internal override Page VisibleChild
         {
             get { return CurrentPage; }
-        }
-
-        public event EventHandler CurrentPageChanged;
-
-        protected virtual void OnCurrentPageChanged()
-        {
         }
 
         protected override bool OnBackButtonPressed()

@@ -13,8 +13,6 @@ namespace Xamarin.Forms
     {
         public const string iOS = "iOS";
         public const string Android = "Android";
-        public const string UWP = "UWP";
-        public const string macOS = "macOS";
 
         public static string RuntimePlatform
         {
@@ -87,12 +85,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum DependencyFetchTarget
-    {
-        GlobalInstance,
-        NewInstance,
-    }
-
     public static class DependencyService
     {
         static readonly Dictionary<Type, Type> types = new Dictionary<Type, Type>();
@@ -108,7 +100,7 @@ namespace Xamarin.Forms
             types[typeof(T)] = typeof(TImpl);
         }
 
-        public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
+        public static T Get<T>() where T : class
         {
             lock (types)
             {
@@ -121,10 +113,6 @@ namespace Xamarin.Forms
                     {
                         return null;
                     }
-                }
-                if (fetchTarget == DependencyFetchTarget.NewInstance)
-                {
-                    return (T)Activator.CreateInstance(impl);
                 }
                 object o;
                 if (!instances.TryGetValue(typeof(T), out o))

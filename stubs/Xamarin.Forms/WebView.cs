@@ -89,13 +89,12 @@ namespace Xamarin.Forms
             }
         }
 
-        /// <summary>The page asks to go to another address (for example a link a person follows).</summary>
-        public void SendNavigating(WebNavigatingEventArgs args)
+        void SendNavigating(WebNavigatingEventArgs args)
         {
             Navigating?.Invoke(this, args);
         }
 
-        public void SendNavigated(WebNavigatedEventArgs args)
+        void SendNavigated(WebNavigatedEventArgs args)
         {
             Navigated?.Invoke(this, args);
         }

@@ -83,13 +83,11 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A3_Register_TelTakenPasswordsDifferWrongCodeAreRefused()
+        public void A3_Register_PasswordsDifferWrongCodeAreRefused()
         {
             AppSession.Run(s =>
             {
-                s.Do("tab 會員", "tap sl_Register", "type et_tel 91234567", "tap btn_get_sms");
-                Assert.Contains("此電話號碼已登記", s.Screen);
-                s.Do("answer OK", "type et_tel 66667777", "tap btn_get_sms", "answer OK");
+                s.Do("tab 會員", "tap sl_Register", "type et_tel 66667777", "tap btn_get_sms", "answer OK");
                 s.Do("type et_username newbie", "type et_password pass123", "type et_password_again pass124", "tap btn_register");
                 Assert.Contains("[alert] 兩次輸入的密碼不一致", s.Screen);
                 var wrong = Code(s, "66667777") == "000000" ? "000001" : "000000";

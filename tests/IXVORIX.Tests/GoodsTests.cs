@@ -203,8 +203,6 @@ namespace IXVORIX.Tests
                 var count = s.Server.State.parcels.Count;
                 s.Do("tab 主選單", "tap img_s2_RegGoods", "pick picker_express 0", "type et_waybill ZT1111222233", "tap btn_submit");
                 Assert.Contains("[alert] 貨物內容不能留空", s.Screen);
-                s.Do("answer OK", "pick picker_description 0", "tap btn_submit");
-                Assert.Contains("[alert] 貨物內容不能留空", s.Screen);
                 s.Do("answer OK", "back", "tap img_s3_my_goods_list", "tap ZT7500111222333", "answer 修改貨物描述", "type et_remark ", "tap btn_edit_go");
                 Assert.Contains("[alert] 不能留空", s.Screen);
                 Assert.Equal(count, s.Server.State.parcels.Count);

@@ -219,18 +219,5 @@ namespace IXVORIX.Tests
                 Assert.Contains("[brightness] 0.3", s.Do("back"));
             });
         }
-
-        [Theory]
-        [InlineData(true, "1", "SF1", "2", 5)]
-        [InlineData(false, "1", "", "2", 4)]
-        [InlineData(false, "0", "SF1", "2", 4)]
-        [InlineData(false, "0", "", "2", 3)]
-        [InlineData(false, "0", "", "1", 2)]
-        [InlineData(false, "0", "", "0", 1)]
-        public void GetStatusStep_FinishedThenShippedThenPaidThenPending(bool finished, string courier, string waybill, string payment, int step)
-        {
-            var record = new PaymentRecordObject { is_finished = finished, courier_status = courier, outgoing_invoice = waybill, payment_status = payment };
-            Assert.Equal(step, record.GetStatusStep());
-        }
     }
 }

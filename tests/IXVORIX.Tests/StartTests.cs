@@ -118,7 +118,8 @@ namespace IXVORIX.Tests
                 s.Server.State.parameters["LatestAllowedVersion"] = "1.0.0";
                 s.Launch();
                 s.Login();
-                s.Server.State.MemberByName("demo").password = "changed1";
+                // the handshake names another user id for these credentials; the account info would still accept them
+                s.Server.State.MemberByName("demo").user_id = "10099";
                 s.Launch();
                 Assert.Contains("sl_Login", s.Do("tab 會員"));
             });

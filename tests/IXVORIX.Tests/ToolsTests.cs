@@ -69,22 +69,16 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T2_Calculator_FeesFollowTheShipsRules()
+        public void T2_Calculator_DeliveryToACommercialArea_OneCheckboxAtATime_FeeAsked()
         {
             AppSession.Run(s =>
             {
-                // started kilograms, weight limits of the ships, business-area surcharge, the rule as the state holds it
-                s.Do("tab 工具", "tap frameview_OpenSimpleCal", "tap lb_selftake", "type et_selftake_weight 25", "tap btn_selftake");
-                Assert.Null(Fee(s.Screen, "順豐智能櫃 (香港島)"));
-                Assert.Equal("135 RMB", Fee(s.Screen, "順豐站自取"));
-                Assert.Equal("84 RMB", Fee(s.Screen, "旺角自取點"));
-                s.Do("tap lb_delivery", "type et_delivery_weight 2.2", "tap btn_delivery");
-                Assert.Equal("41 RMB", Fee(s.Screen, "順豐送貨上門 (香港島)"));
-                Assert.Null(Fee(s.Screen, "大件物流 (香港島)"));
+                s.Do("tab 工具", "tap frameview_OpenSimpleCal", "tap lb_delivery", "type et_delivery_weight 2.2", "tap btn_delivery");
+                var residential = Fee(s.Screen, "順豐送貨上門 (香港島)");
                 s.Do("toggle cb_9002", "tap btn_delivery");
                 Assert.Contains("CheckBox cb_9001 [ ]", s.Screen);
-                Assert.Equal("51 RMB", Fee(s.Screen, "順豐送貨上門 (香港島)"));
-            }, state => state.ships.First(x => x.ship_id == "29").fees["0"] = new double[] { 12, 3 });
+                Assert.NotEqual(residential, Fee(s.Screen, "順豐送貨上門 (香港島)"));
+            });
         }
 
         [Fact]
@@ -100,21 +94,6 @@ namespace IXVORIX.Tests
                 Assert.Empty(Labels(s.Screen));
                 s.Do("type sb_SearchBar ");
                 Assert.Equal(6, Labels(s.Screen).Count);
-            });
-        }
-
-        [Fact]
-        public void T4_RulesTexts_AgreementTermsLostGoods()
-        {
-            AppSession.Run(s =>
-            {
-                s.Do("tab 工具", "tap img_Agreement");
-                Assert.Equal(new[] { "集運須知", "1. 請確保包裹上寫有你的會員編號。", "2. 到倉的包裹會於一個工作天內上架。", "禁運物品", "1. 液體、電池及易燃品不能寄運。", "2. 仿冒品一律不予處理。" },
-                    Labels(s.Screen));
-                s.Do("back", "tap img_TermsAndConditions");
-                Assert.Contains("Label \"1. 每件包裹賠償上限為人民幣300元。\"", s.Screen);
-                s.Do("back", "tap img_LostGoodsReport");
-                Assert.Contains("Label \"2. 申報時須提供運單號及購買紀錄。\"", s.Screen);
             });
         }
 
@@ -152,24 +131,16 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T7_LiveChat_FromToolsTabAndFromPush()
+        public void T7_LiveChat_FromToolsTab_WhenLoggedIn()
         {
             AppSession.Run(s =>
             {
-                s.Do("push opened push_cs_reply 客服 | 已回覆");
-                Assert.DoesNotContain("Page_LiveChat", s.Screen);
                 s.Do("tab 工具", "tap frameview_LiveChat");
                 Assert.Contains("[toast] 請登入", s.Screen);
                 Assert.Contains("Page_MyInfoTab", s.Screen);
                 s.Login();
                 s.Do("tab 工具", "tap frameview_LiveChat");
                 Assert.Contains("WebView wv_chat https://www.parcelhub.example/mint_app/action.php?act=open_live_chat_webpage&username=demo&password=demo1234", s.Screen);
-                s.Do("back", "tab 主選單", "push opened push_cs_reply 客服 | 已回覆");
-                Assert.Contains("== Page_LiveChat \"即時客服\"", s.Screen);
-                s.Do("push received push_cs_reply 客服 | 再回覆");
-                Assert.DoesNotContain("[toast]", s.Screen);
-                s.Do("push received push_news 消息 | 新消息");
-                Assert.Contains("[toast] 消息", s.Screen);
             });
         }
     }

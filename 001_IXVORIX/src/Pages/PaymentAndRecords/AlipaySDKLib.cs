@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 
 namespace IXVORIX.Scripts
 {
@@ -24,12 +23,10 @@ namespace IXVORIX.Scripts
             return null;
         }
 
-        // The Alipay SDK is a billing service: the order goes to the phone, nothing is paid here.
-        // When the phone is done, onFinished checks the order's state with the server (unpaid).
+        // Hands the order to the Alipay HK SDK; when it is done, onFinished checks the order's state with the server.
         public static async Task StartAlipayPayTask(string orderInfo, Action onFinished)
         {
-            if (Phone.Current != null)
-                await Phone.Current.Ask("alipay", "Alipay HK", orderInfo, "Cancel");
+            await AlipayHK.PayTask.Pay(orderInfo);
             onFinished();
         }
     }
