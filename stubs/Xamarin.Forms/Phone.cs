@@ -7,7 +7,7 @@ namespace Xamarin.Forms.Internals
 {
     public interface IPhone
     {
-        /// <summary>Shows a request (kind: "alert", "actionsheet", "prompt", "camera", "photo", "scanner", "alipay", "javascript", ...)
+        /// <summary>Shows a request (kind: "alert", "actionsheet", "camera", "photo", "scanner", "alipay", "javascript", ...)
         /// and completes with the answer a person gives (a button's text, or typed text; null when dismissed).</summary>
         Task<string> Ask(string kind, string title, string message, params string[] buttons);
 
