@@ -50,9 +50,13 @@ namespace IXVORIX.Backend
         async Task Serve(HttpContext ctx)
         {
             var path = ctx.Request.Path.Value ?? "/";
-            if (ctx.Request.Method != "POST")
+            if (ctx.Request.Method != "POST" || ctx.Request.HasFormContentType)
             {
+                // a page or an image, its fields in the address or (a form sent by POST) in the body
                 var query = ctx.Request.Query.ToDictionary(q => q.Key, q => q.Value.ToString());
+                if (ctx.Request.HasFormContentType)
+                    foreach (var field in await ctx.Request.ReadFormAsync())
+                        query[field.Key] = field.Value.ToString();
                 Pages.Reply page;
                 lock (State)
                     page = new Pages(State).Get(path, query);

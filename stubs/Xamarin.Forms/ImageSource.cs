@@ -1,4 +1,5 @@
 // Stand-in for Xamarin.Forms ImageSource and WebViewSource: they only name what would be shown (no image is decoded).
+// A stream source hands its stream on when the image view asks for it.
 using System;
 using System.IO;
 using System.Reflection;
@@ -19,6 +20,11 @@ namespace Xamarin.Forms
         public static ImageSource FromUri(Uri uri)
         {
             return new UriImageSource { Uri = uri };
+        }
+
+        public static ImageSource FromStream(Func<CancellationToken, Task<Stream>> stream)
+        {
+            return new StreamImageSource { Stream = stream };
         }
 
         public static ImageSource FromResource(string resource, Assembly sourceAssembly = null)

@@ -111,8 +111,13 @@ namespace Xamarin.Forms
             return Ask("actionsheet", title, null, all.ToArray());
         }
 
+        // As on Android, a dialog can only be made on the main thread: off it, DisplayAlert throws.
         static Task<string> Ask(string kind, string title, string message, params string[] buttons)
         {
+            if (!MainLoop.IsMainThread)
+            {
+                throw new InvalidOperationException("Can't create handler inside thread that has not called Looper.prepare()");
+            }
             var phone = Phone.Current;
             return phone == null ? Task.FromResult<string>(null) : phone.Ask(kind, title, message, buttons);
         }

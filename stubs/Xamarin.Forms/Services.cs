@@ -24,14 +24,14 @@ namespace Xamarin.Forms
             MainLoop.Post(action);
         }
 
-        public static Task InvokeOnMainThreadAsync(Action action)
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
         {
             var done = new TaskCompletionSource<bool>();
-            MainLoop.Post(() =>
+            MainLoop.Post(async () =>
             {
                 try
                 {
-                    action();
+                    await funcTask();
                     done.SetResult(true);
                 }
                 catch (Exception e)

@@ -92,12 +92,18 @@ namespace IXVORIX.Tests
                 Assert.Contains("Label \"玻璃水杯\"", s.Screen);
                 s.Do("tap ST7700888999000", "answer 貨物圖片");
                 Assert.Contains("Page_MyGoodsList_Photo", s.Screen);
-                Assert.Contains("local_no=" + s.Server.State.parcels.Single(p => p.incoming_invoice == "ST7700888999000").local_no, s.Screen);
+                // downloaded with the credentials in the body, none in the address
+                Assert.Contains("CachedImage img_local_no (stream)", s.Screen);
+                Assert.DoesNotContain("未能下載圖片", s.Screen);
+                Assert.DoesNotContain("demo1234", s.Screen);
                 s.Do("back", "tap YT4300987654321", "answer 刪除");
                 Assert.Contains("[alert] 確定刪除? | 運單 YT4300987654321", s.Screen);
                 s.Do("answer 確定");
                 Assert.DoesNotContain("YT4300987654321", Pending(s.Screen));
                 Assert.DoesNotContain(s.Server.State.parcels, p => p.incoming_invoice == "YT4300987654321");
+                // no photo on the server: the app says so
+                s.Server.State.parcels.Single(p => p.incoming_invoice == "ST7700888999000").local_no = "L29999";
+                Assert.Contains("[alert] 未能下載圖片", s.Do("tap ST7700888999000", "answer 貨物圖片"));
             });
         }
 
@@ -169,6 +175,24 @@ namespace IXVORIX.Tests
                 Assert.Contains("[toast] 成功刪除收件人", s.Screen);
                 Assert.DoesNotContain("Peter Wong", s.Screen);
                 Assert.Single(Demo(s).recipients);
+            });
+        }
+
+        [Fact]
+        public void D3_Edit_OldRecipientNotDeleted_NoneAdded()
+        {
+            AppSession.Run(s =>
+            {
+                s.Login();
+                s.Do("tab 主選單", "tap img_ManageAddress", "tap 陳大文", "answer 修改", "tap btn_Next", "tap lb_9001", "tap 九龍", "item lv_subdistrict 0");
+                // changed on the server meanwhile: the delete of the old one is refused
+                lock (s.Server.State)
+                {
+                    Demo(s).recipients[0].address_id = "599";
+                }
+                Assert.Contains("[alert] 錯誤 | 連線失敗: 未知錯誤\\n找不到收件人", s.Do("tap btn_confirm_add"));
+                s.Do("answer OK");
+                Assert.Equal(new[] { "陳大文", "Peter Wong" }, Demo(s).recipients.Select(r => r.consignee));
             });
         }
 

@@ -158,6 +158,9 @@ namespace IXVORIX.Tests
                 ToBaseShips(s);
                 s.Do("tap 順豐站自取", "item lv_avashiplist 1");
                 Assert.Contains("Page_PlaceOrder_ShipDetail", s.Screen);
+                Assert.DoesNotContain("! exception", s.Screen);
+                Assert.Contains("[loading] hidden", s.Screen);
+                Assert.Contains("Label \"星期日及公眾假期部分站點休息\"", s.Screen);
                 Assert.Contains("灣仔順豐站 (852W01)\\n香港灣仔駱克道150號地下\\n10:00-20:00 / 休息", s.Screen);
                 Assert.Contains("首1kg 15 RMB，續重每kg 5 RMB", s.Screen);
                 Assert.Contains("act=google_map_one_place&ship_id=146", s.Do("tap frame_google_map"));
@@ -165,7 +168,7 @@ namespace IXVORIX.Tests
                 Change(s, NoStockPage);
                 Assert.Contains("Page_PlaceOrder_ConfirmOrder", s.Do("tap btn_Next"));
                 Assert.Contains("灣仔順豐站", s.Screen);
-            });
+            }, state => state.ShipOf("146").notice = null); // no special notice: the server sends null
         }
 
         [Fact]

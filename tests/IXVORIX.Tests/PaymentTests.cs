@@ -81,7 +81,8 @@ namespace IXVORIX.Tests
 
                 s.Do("tap frame_tab_logistic");
                 Assert.Contains("Page_Browser \"順豐送貨上門\"", s.Screen);
-                Assert.Contains("act=open_outgoing_logistic_webpage&parcel_id=300008&username=demo", s.Screen);
+                Assert.Contains("WebView wv_main form post https://www.parcelhub.example/mint_app/action.php?act=open_outgoing_logistic_webpage&parcel_id=300008", s.Screen);
+                Assert.DoesNotContain("demo1234", s.Screen);
                 s.Do("back", "tap frame_tab_ship_info");
                 Assert.Contains("Label lb_main_ship_name \"順豐送貨上門\"", s.Screen);
 

@@ -219,7 +219,7 @@ namespace IXVORIX.Tests
         {
             AppSession.Run(s =>
             {
-                // the page adds news from a background task while the list is shown: no exception may reach the screen
+                // the list loads and grows while it is shown: no exception may reach the screen
                 string Do(string command)
                 {
                     var screen = s.Do(command);

@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using IXVORIX.Backend;
 using Xunit;
@@ -119,6 +123,45 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
+        public void T4_RulesTexts_ServerErrorsAlerted()
+        {
+            AppSession.Run(s =>
+            {
+                s.Do("tab 工具");
+                s.Server.State.Maintenance = true;
+                foreach (var page in new[] { "img_Agreement", "img_TermsAndConditions", "img_LostGoodsReport" })
+                {
+                    Assert.Contains("[alert] 錯誤 | 連線失敗: 未知錯誤\\n系統維護中", s.Do("tap " + page));
+                    Assert.Contains("[loading] hidden", s.Do("answer OK"));
+                    s.Do("back");
+                }
+
+                // a server answering 500, then none at all
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                var address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+                probe.Stop();
+                var failing = new HttpListener();
+                failing.Prefixes.Add(address);
+                failing.Start();
+                Task.Run(async () =>
+                {
+                    while (true)
+                    {
+                        var request = await failing.GetContextAsync();
+                        request.Response.StatusCode = 500;
+                        request.Response.Close();
+                    }
+                });
+                Environment.SetEnvironmentVariable("IXVORIX_SERVER", address.TrimEnd('/'));
+                Assert.Contains("[alert] 連線失敗 | 未能連線到伺服器", s.Do("tap img_TermsAndConditions"));
+                s.Do("answer OK", "back");
+                failing.Stop();
+                Assert.Contains("[alert] 連線時發生例外錯誤", s.Do("tap img_TermsAndConditions"));
+            });
+        }
+
+        [Fact]
         public void T5_GettingStarted_Carousel()
         {
             AppSession.Run(s =>
@@ -140,7 +183,8 @@ namespace IXVORIX.Tests
                 Assert.Contains("Page_MyInfoTab", s.Screen);
                 s.Login();
                 s.Do("tab 工具", "tap frameview_LiveChat");
-                Assert.Contains("WebView wv_chat https://www.parcelhub.example/mint_app/action.php?act=open_live_chat_webpage&username=demo&password=demo1234", s.Screen);
+                Assert.Contains("WebView wv_chat form post https://www.parcelhub.example/mint_app/action.php?act=open_live_chat_webpage", s.Screen);
+                Assert.DoesNotContain("demo1234", s.Screen);
             });
         }
     }

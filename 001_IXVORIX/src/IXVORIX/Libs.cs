@@ -3,7 +3,9 @@ using IXVORIX.DependencyInterfaces;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
@@ -59,7 +61,7 @@ namespace IXVORIX
         public static string HashStringSHA256(string inputstr)
         {
 
-            var sha256 = SHA256.Create();
+            using var sha256 = SHA256.Create();
             var builder = new StringBuilder();
             foreach (byte b in sha256.ComputeHash(Encoding.UTF8.GetBytes(inputstr)))
             {
@@ -134,9 +136,9 @@ namespace IXVORIX
                         if (!hideErrors)
                         {
                             if (LocalSettingManager.GetLocaleSetting() == "0")
-                                await page.DisplayAlert("Connection failure", "Connnot connect to server", "OK");
+                                await Device.InvokeOnMainThreadAsync(() => page.DisplayAlert("Connection failure", "Connnot connect to server", "OK"));
                             else
-                                await page.DisplayAlert("連線失敗", "未能連線到伺服器", "OK");
+                                await Device.InvokeOnMainThreadAsync(() => page.DisplayAlert("連線失敗", "未能連線到伺服器", "OK"));
                         }
 
 
@@ -154,9 +156,9 @@ namespace IXVORIX
                 if (!hideErrors)
                 {
                     if (LocalSettingManager.GetLocaleSetting() == "0")
-                        await page.DisplayAlert("Unexpected error during connection", e.Message, "OK");
+                        await Device.InvokeOnMainThreadAsync(() => page.DisplayAlert("Unexpected error during connection", e.Message, "OK"));
                     else
-                        await page.DisplayAlert("連線時發生例外錯誤", e.Message, "OK");
+                        await Device.InvokeOnMainThreadAsync(() => page.DisplayAlert("連線時發生例外錯誤", e.Message, "OK"));
                 }
 
             }
@@ -166,6 +168,21 @@ namespace IXVORIX
 
 
 
+
+        // The member's credentials as form fields: sent in a POST body, never in an address (history, server logs, image caches).
+        public static Dictionary<string, string> MemberCredentials()
+        {
+            return new Dictionary<string, string> { { "username", UserAccountManager.Username }, { "password", UserAccountManager.UserPassword } };
+        }
+
+        // Opens url in a WebView by POST with the member's credentials: a page whose form sends itself.
+        public static HtmlWebViewSource MemberWebViewSource(string url)
+        {
+            string fields = "";
+            foreach (var field in MemberCredentials())
+                fields += "<input type=\"hidden\" name=\"" + field.Key + "\" value=\"" + WebUtility.HtmlEncode(field.Value) + "\">";
+            return new HtmlWebViewSource { Html = "<html><body onload=\"document.forms[0].submit()\"><form method=\"post\" action=\"" + WebUtility.HtmlEncode(url) + "\">" + fields + "</form></body></html>" };
+        }
 
         // The server setting: IXVORIX_SERVER (e.g. http://127.0.0.1:5080) replaces the scheme and host of every request sent.
         public static string ServerUrl(string url)

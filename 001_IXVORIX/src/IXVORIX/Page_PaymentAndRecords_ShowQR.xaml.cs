@@ -71,16 +71,16 @@ namespace IXVORIX.Pages.PaymentAndRecords
                 await Task.Delay(400);
                 DisplayQRCode();
             });
-
-            if (Device.RuntimePlatform == Device.iOS)
-            {
-                App.AppActionOnSleep += ReturnToNormalBrightness;
-            }
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
+
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                App.AppActionOnSleep += ReturnToNormalBrightness;
+            }
 
             originScreenBrightness = DependencyService.Get<IBrightnessService>().GetBrightness();
 
@@ -117,7 +117,8 @@ namespace IXVORIX.Pages.PaymentAndRecords
 
             try
             {
-                screenWidth = (int)Math.Floor(frame_qr_text.Width);
+                if (frame_qr_text.Width > 0)
+                    screenWidth = (int)Math.Floor(frame_qr_text.Width);
             }
             catch (Exception)
             { }

@@ -6,7 +6,8 @@ using System.Text;
 
 namespace IXVORIX
 {
-    // The logged-in account, kept AES-encrypted in Application.Current.Properties.
+    // The logged-in account, kept AES-encrypted in Application.Current.Properties under a random key of this install that
+    // stays in the phone's key store (Plugin.SecureStorage).
     public static class UserAccountManager
     {
         const string KEY_UserAccount = "user_account_aes";
@@ -17,6 +18,8 @@ namespace IXVORIX
         const string SS_UserPassword = "password";
         const string SS_UserTel = "user_tel";
         const string SS_WarehouseID = "warehouse_id";
+
+        const string SS_AesKey = "user_account_aes_key";
 
         class Account
         {
@@ -70,7 +73,10 @@ namespace IXVORIX
 
         static byte[] AesKey()
         {
-            return Libs.HashSHA256ToBytes("IXVORIX-account-" + Libs.GetUniquAppID());
+            var storage = CrossSecureStorage.Current;
+            if (!storage.HasKey(SS_AesKey))
+                storage.SetValue(SS_AesKey, BitConverter.ToString(RandomNumberGenerator.GetBytes(32)));
+            return Libs.StringToBytes(storage.GetValue(SS_AesKey));
         }
 
         static void Save(Account account)
@@ -102,7 +108,7 @@ namespace IXVORIX
             }
             catch (CryptographicException)
             {
-                // written under another app id: not readable here
+                // written under another key: not readable here
                 return null;
             }
         }

@@ -51,7 +51,7 @@ namespace IXVORIX.Pages
                 case BrowserPageType.OutgoingLogistic:
                     {
                         Title = (string)jObject["ship_name"];
-                        wv_main.Source = domain + "?act=open_outgoing_logistic_webpage&parcel_id=" + (string)jObject["parcel_id"] + "&username=" + UserAccountManager.Username + "&password=" + UserAccountManager.UserPassword;
+                        wv_main.Source = Libs.MemberWebViewSource(domain + "?act=open_outgoing_logistic_webpage&parcel_id=" + (string)jObject["parcel_id"]);
                         break;
                     }
                 case BrowserPageType.GoogleMapSelftake:

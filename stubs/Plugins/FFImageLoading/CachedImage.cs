@@ -1,6 +1,8 @@
-// Stand-in for FFImageLoading.Forms (CachedImage): an image view. There is nothing to download or decode here: a source
-// counts as loaded once set (Finish is raised on the main thread) and the text phone shows the source's name.
+// Stand-in for FFImageLoading.Forms (CachedImage): an image view. Nothing is decoded here: a stream source is read (the
+// app's own download), its failure runs ErrorCommand; any other source counts as loaded once set. Finish is raised on the
+// main thread after either, and the text phone shows the source's name.
 using System;
+using System.Threading;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -22,9 +24,27 @@ namespace FFImageLoading.Forms
             {
                 if (SetField(value) && value != null)
                 {
-                    Device.BeginInvokeOnMainThread(() => Finish?.Invoke(this, new CachedImageEvents.FinishEventArgs()));
+                    Device.BeginInvokeOnMainThread(() => Load(value));
                 }
             }
+        }
+
+        async void Load(ImageSource source)
+        {
+            try
+            {
+                if (source is StreamImageSource)
+                {
+                    using (await ((StreamImageSource)source).Stream(CancellationToken.None))
+                    {
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                ErrorCommand?.Execute(null);
+            }
+            Finish?.Invoke(this, new CachedImageEvents.FinishEventArgs());
         }
 
         public Aspect Aspect { get { return GetField(Aspect.AspectFit); } set { SetField(value); } }

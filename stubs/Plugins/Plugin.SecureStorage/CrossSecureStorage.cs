@@ -1,6 +1,6 @@
 // Stand-in for Plugin.SecureStorage: the phone's key store, where older versions of the app kept the credentials.
 // Kept in a small JSON file beside the Application properties file (ixvorix.securestorage.json: one object, key -> string),
-// so that it lasts from one start to the next; the app only reads and deletes it (moving the credentials out).
+// so that it lasts from one start to the next; the app moves the credentials out of it and keeps the key of their AES store there.
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
@@ -44,6 +44,17 @@ namespace Plugin.SecureStorage
             {
                 string v;
                 return Load().TryGetValue(key, out v) ? v : null;
+            }
+        }
+
+        public bool SetValue(string key, string value)
+        {
+            lock (gate)
+            {
+                var values = Load();
+                values[key] = value;
+                Save(values);
+                return true;
             }
         }
 

@@ -314,16 +314,16 @@ namespace IXVORIX.Pages.PlaceOrder
             {
                 if ((string)json["code"] == "10000")
                 {
-                    shipDetail.fee = ((string)json["result"]["fee"]).Replace("<br>", "\n");
-                    shipDetail.sf_selftake_info = ((string)json["result"]["sf_selftake_info"]).Replace("<br>", "\n");
-                    shipDetail.sf_locker_info = ((string)json["result"]["sf_locker_info"]).Replace("<br>", "\n");
-                    shipDetail.daily_deadline = ((string)json["result"]["daily_deadline"]).Replace("<br>", "\n");
-                    shipDetail.limited = ((string)json["result"]["limited"]).Replace("<br>", "\n");
-                    shipDetail.express_info = ((string)json["result"]["express_info"]).Replace("<br>", "\n");
-                    shipDetail.extra_fee_region = ((string)json["result"]["extra_fee_region"]).Replace("<br>", "\n");
-                    shipDetail.deliverable_region = ((string)json["result"]["deliverable_region"]).Replace("<br>", "\n");
-                    shipDetail.holiday_arrangement = ((string)json["result"]["holiday_arrangement"]).Replace("<br>", "\n");
-                    shipDetail.special_notice = ((string)json["result"]["special_notice"]).Replace("<br>", "\n");
+                    shipDetail.fee = ((string)json["result"]["fee"])?.Replace("<br>", "\n");
+                    shipDetail.sf_selftake_info = ((string)json["result"]["sf_selftake_info"])?.Replace("<br>", "\n");
+                    shipDetail.sf_locker_info = ((string)json["result"]["sf_locker_info"])?.Replace("<br>", "\n");
+                    shipDetail.daily_deadline = ((string)json["result"]["daily_deadline"])?.Replace("<br>", "\n");
+                    shipDetail.limited = ((string)json["result"]["limited"])?.Replace("<br>", "\n");
+                    shipDetail.express_info = ((string)json["result"]["express_info"])?.Replace("<br>", "\n");
+                    shipDetail.extra_fee_region = ((string)json["result"]["extra_fee_region"])?.Replace("<br>", "\n");
+                    shipDetail.deliverable_region = ((string)json["result"]["deliverable_region"])?.Replace("<br>", "\n");
+                    shipDetail.holiday_arrangement = ((string)json["result"]["holiday_arrangement"])?.Replace("<br>", "\n");
+                    shipDetail.special_notice = ((string)json["result"]["special_notice"])?.Replace("<br>", "\n");
                 }
                 else
                 {

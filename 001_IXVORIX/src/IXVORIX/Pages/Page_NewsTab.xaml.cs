@@ -125,12 +125,12 @@ namespace IXVORIX.Pages
 
             if (NewsCollection.Count == 0 && !isListLoading)
             {
-                Task.Run(async () => { await LoadMoreNews(); });
+                Device.BeginInvokeOnMainThread(async () => { await LoadMoreNews(); });
             }
 
             if (NewsCollection.Count > 0 && !isGettingLatest)
             {
-                Task.Run(async () => { await GetLatestNews(); });
+                Device.BeginInvokeOnMainThread(async () => { await GetLatestNews(); });
             }
 
         }

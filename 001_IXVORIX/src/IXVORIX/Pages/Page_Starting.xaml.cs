@@ -390,13 +390,15 @@ namespace IXVORIX.Pages
                 Xamarin.Essentials.AppInfo.VersionString,
                 content);
 
+                JObject response = null;
                 try
                 {
-                    await Libs.StandardJsonPostRequest(this, "https://www.app-server.example/mint_app/action.php", tp, true, false);
+                    response = await Libs.StandardJsonPostRequest(this, "https://www.app-server.example/mint_app/action.php", tp, true, false);
                 }
                 catch { }
 
-                System.IO.File.Delete(rev_filePath);
+                if (response != null)
+                    System.IO.File.Delete(rev_filePath);
             }
             catch { }
         }

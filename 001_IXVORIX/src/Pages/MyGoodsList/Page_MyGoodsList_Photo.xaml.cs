@@ -1,6 +1,7 @@
 using Acr.UserDialogs;
 using FFImageLoading.Forms;
 using System;
+using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -50,8 +51,15 @@ namespace IXVORIX.Pages
                     });
                 });
 
-                string image_url = "https://www.parcelhubcenter.example/hubs/action.php?act=download_incoming_parcel_image_by_password_auth&username=" + UserAccountManager.Username + "&password=" + UserAccountManager.UserPassword + "&local_no=" + local_no;
-                img_local_no.Source = image_url;
+                string image_url = "https://www.parcelhubcenter.example/hubs/action.php?act=download_incoming_parcel_image_by_password_auth&local_no=" + local_no;
+                img_local_no.Source = ImageSource.FromStream(async token =>
+                {
+                    using (HttpClient httpClient = new HttpClient())
+                    {
+                        var response = await httpClient.PostAsync(Libs.ServerUrl(image_url), new FormUrlEncodedContent(Libs.MemberCredentials()), token);
+                        return await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
+                    }
+                });
             }
 
         }

@@ -53,9 +53,9 @@ namespace IXVORIX.Pages.PlaceOrder
 			
 		}
 		
-		private void IncomingQtyNotMatch()
+		private async void IncomingQtyNotMatch()
 		{
-			DisplayAlert("ERROR / 錯誤", lang.qtyNotMatch, "OK");
+			await DisplayAlert("ERROR / 錯誤", lang.qtyNotMatch, "OK");
 			Libs.NavigationStackCleanMiddlePage(false);
 			Navigation.InsertPageBefore(new Page_PlaceOrder_Main(),this);
 			Navigation.PopAsync();

@@ -11,7 +11,7 @@ namespace IXVORIX.Pages
 			InitializeComponent();
 			Libs.PageInit(this);
 			Title = BookManager.CurrentBook.LiveChat;
-			wv_chat.Source = "https://www.parcelhub.example/mint_app/action.php?act=open_live_chat_webpage&username=" + UserAccountManager.Username + "&password=" + UserAccountManager.UserPassword;
+			wv_chat.Source = Libs.MemberWebViewSource("https://www.parcelhub.example/mint_app/action.php?act=open_live_chat_webpage");
 		}
 
 		bool isFirstNavigate = true;

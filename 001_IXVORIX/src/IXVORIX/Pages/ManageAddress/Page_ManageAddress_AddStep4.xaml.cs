@@ -164,10 +164,14 @@ namespace IXVORIX.Pages.ManageAddress
                 UserDialogs.Instance.ShowLoading("Loading...", MaskType.Black);
 
                 //--- 呼叫刪除舊的 address ---
-                await DeleteAddress(oldAddressObjForEditRecord.address_id);
+                if (await DeleteAddress(oldAddressObjForEditRecord.address_id))
+                {
+                    //--- 舊的已刪除: 再按確定時只新增 ---
+                    oldAddressObjForEditRecord = null;
 
-                //--- 呼叫新增加 address ---
-                await UploadUserNewAddress(_detail_address);
+                    //--- 呼叫新增加 address ---
+                    await UploadUserNewAddress(_detail_address);
+                }
 
                 UserDialogs.Instance.HideLoading();
             }
@@ -263,9 +267,9 @@ namespace IXVORIX.Pages.ManageAddress
             await QueryAutoComplete( _query_string );
             isGuessing = false;
 
-            if (String.IsNullOrEmpty(et_detail_address.Text) || et_detail_address.Text.Length <= 1 || ( et_detail_address.Text.Length > 10 && et_detail_address.Text != _query_string ) )
+            if (!String.IsNullOrEmpty(et_detail_address.Text) && et_detail_address.Text.Length > 1 && et_detail_address.Text.Length <= 10 && et_detail_address.Text != _query_string)
             {
-                await QueryAutoComplete(_query_string);
+                await QueryAutoComplete(et_detail_address.Text);
             }
         }
 
@@ -320,6 +324,7 @@ namespace IXVORIX.Pages.ManageAddress
                 else if ((string)jsonResult["code"] == "40001")
                 {
                     //-- NULL, no result found --
+                    RenderAutoComplete(new ObservableCollection<ListItemObject>());
                 }
                 else
                 {

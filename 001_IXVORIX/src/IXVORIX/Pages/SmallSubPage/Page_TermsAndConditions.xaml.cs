@@ -81,7 +81,7 @@ namespace IXVORIX.Pages
 						});
 				}
 				else
-					await DisplayAlert("錯誤", $"連線失敗: 未知錯誤\n{(string)jResult["message"]}", "OK");
+					await Device.InvokeOnMainThreadAsync(() => DisplayAlert("錯誤", $"連線失敗: 未知錯誤\n{(string)jResult["message"]}", "OK"));
 
 			}
 		}

@@ -81,7 +81,7 @@ namespace IXVORIX.Pages
                         }
                     }
                     else
-                        await this.DisplayAlert("錯誤", "連線失敗: 未知錯誤\n" + (string)result["message"], "OK");
+                        await Device.InvokeOnMainThreadAsync(() => this.DisplayAlert("錯誤", "連線失敗: 未知錯誤\n" + (string)result["message"], "OK"));
             }
         }
     }

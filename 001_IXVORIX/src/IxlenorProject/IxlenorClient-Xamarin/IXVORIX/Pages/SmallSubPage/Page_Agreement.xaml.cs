@@ -108,7 +108,7 @@ namespace IXVORIX.Pages
 				}
 				else
                 {
-					await DisplayAlert("錯誤", "連線失敗: 未知錯誤" + "\n" + (string)p["message"], "OK");
+					await Device.InvokeOnMainThreadAsync(() => DisplayAlert("錯誤", "連線失敗: 未知錯誤" + "\n" + (string)p["message"], "OK"));
                 }
 			}
 		}

@@ -300,7 +300,7 @@ namespace IXVORIX.Pages.PaymentAndRecords
                     StatusString = lang.PreparingShipment;
                 if (Step == 4)
                     StatusString = lang.Shipped;
-                if (Step == 5 && paymentrecord.isSelftake)
+                if (Step == 5)
                     StatusString = paymentrecord.isSelftake ? lang.ArrivedAtSelftake : lang.Delivered;
 
                 Color StatusColor = ColorResource.Color_MidDarkGreen;
