@@ -292,13 +292,14 @@ namespace Xamarin.Forms.Platform.TextPhone
                 var source = ((WebView)v).Source;
                 if (source is HtmlWebViewSource)
                 {
+                    var html = ((HtmlWebViewSource)source).Html ?? "";
                     // a page whose form sends itself shows where it goes
-                    var form = Regex.Match(((HtmlWebViewSource)source).Html ?? "", "<form method=\"(\\w+)\" action=\"([^\"]*)\"");
+                    var form = Regex.Match(html, "<form method=\"(\\w+)\" action=\"([^\"]*)\"");
                     if (form.Success)
                     {
                         return "form " + form.Groups[1].Value + " " + System.Net.WebUtility.HtmlDecode(form.Groups[2].Value);
                     }
-                    var text = Regex.Replace(Regex.Replace(((HtmlWebViewSource)source).Html ?? "", "<[^>]*>", " "), @"\s+", " ").Trim();
+                    var text = Regex.Replace(Regex.Replace(html, "<[^>]*>", " "), @"\s+", " ").Trim();
                     return "html " + Quote(text.Length > 300 ? text.Substring(0, 300) + "..." : text);
                 }
                 return "" + source;

@@ -73,10 +73,13 @@ namespace IXVORIX
 
         static byte[] AesKey()
         {
-            var storage = CrossSecureStorage.Current;
-            if (!storage.HasKey(SS_AesKey))
-                storage.SetValue(SS_AesKey, BitConverter.ToString(RandomNumberGenerator.GetBytes(32)));
-            return Libs.StringToBytes(storage.GetValue(SS_AesKey));
+            string key = CrossSecureStorage.Current.GetValue(SS_AesKey);
+            if (key == null)
+            {
+                key = BitConverter.ToString(RandomNumberGenerator.GetBytes(32));
+                CrossSecureStorage.Current.SetValue(SS_AesKey, key);
+            }
+            return Libs.StringToBytes(key);
         }
 
         static void Save(Account account)
