@@ -86,6 +86,8 @@ namespace IXVORIX.Tests
         /// away from the test runner's synchronization context.</summary>
         public static void Run(Action<AppSession> test, Action<State> setup = null, bool answerDailyPopup = true)
         {
+            // the runner blocks pool threads; the app's click guards reset from a pool task a second later
+            ThreadPool.SetMinThreads(16, 16);
             Exception failure = null;
             var thread = new Thread(() =>
             {

@@ -47,7 +47,7 @@ namespace IXVORIX.Tests
         /// <summary>The stock page ignores a second tap within a second of the first: wait, then tap.</summary>
         static string Guarded(AppSession s, string command)
         {
-            Thread.Sleep(1100);
+            Thread.Sleep(1500);
             return s.Do(command);
         }
 
@@ -56,7 +56,7 @@ namespace IXVORIX.Tests
         {
             Guarded(s, "item lv_groups " + group);
             s.Do("tap frame_add_to_cart");
-            Thread.Sleep(1100);
+            Thread.Sleep(1500);
             s.Do("answer " + stockCode);
             Assert.Contains("== popup Page_Stock_Cart_v2 ==", s.Screen);
         }
@@ -185,7 +185,7 @@ namespace IXVORIX.Tests
                 Guarded(s, "item lv_groups 1");
                 Assert.Contains("group_code=G100", s.Screen);
                 s.Do("tap frame_add_to_cart");
-                Thread.Sleep(1100);
+                Thread.Sleep(1500);
                 s.Do("answer S1002");
                 Assert.Contains("總共 1 件  計費重量 0.25 kg", s.Screen);
                 Assert.Contains("總共 2 件  計費重量 0.5 kg", s.Do("tap ＋"));
