@@ -23,6 +23,12 @@ namespace IXVORIX.Tests
         public string Screen { get; private set; }
         readonly string folder;
 
+        // the runner blocks pool threads; the app's click guards reset from a pool task a second later
+        static AppSession()
+        {
+            ThreadPool.SetMinThreads(16, 16);
+        }
+
         /// <summary>Starts the server (setup may change its state first) and the app; the start-up daily popup is answered.</summary>
         public AppSession(Action<State> setup = null, bool answerDailyPopup = true)
         {
@@ -86,8 +92,6 @@ namespace IXVORIX.Tests
         /// away from the test runner's synchronization context.</summary>
         public static void Run(Action<AppSession> test, Action<State> setup = null, bool answerDailyPopup = true)
         {
-            // the runner blocks pool threads; the app's click guards reset from a pool task a second later
-            ThreadPool.SetMinThreads(16, 16);
             Exception failure = null;
             var thread = new Thread(() =>
             {

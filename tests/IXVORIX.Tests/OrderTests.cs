@@ -56,8 +56,7 @@ namespace IXVORIX.Tests
         {
             Guarded(s, "item lv_groups " + group);
             s.Do("tap frame_add_to_cart");
-            Thread.Sleep(1500);
-            s.Do("answer " + stockCode);
+            Guarded(s, "answer " + stockCode);
             Assert.Contains("== popup Page_Stock_Cart_v2 ==", s.Screen);
         }
 
@@ -185,8 +184,7 @@ namespace IXVORIX.Tests
                 Guarded(s, "item lv_groups 1");
                 Assert.Contains("group_code=G100", s.Screen);
                 s.Do("tap frame_add_to_cart");
-                Thread.Sleep(1500);
-                s.Do("answer S1002");
+                Guarded(s, "answer S1002");
                 Assert.Contains("總共 1 件  計費重量 0.25 kg", s.Screen);
                 Assert.Contains("總共 2 件  計費重量 0.5 kg", s.Do("tap ＋"));
                 // S1002 has 2 in stock
