@@ -5,12 +5,12 @@ namespace IXVORIX
     // Request bodies: each serialises to the keys its siblings send for the same action.
 
     // forget_username_request_sms
-    public class ar<T1, T2>
+    public class TelPostAction<T1, T2>
     {
         [JsonProperty("action")] public T1 Item1;
         [JsonProperty("tel")] public T2 Item2;
 
-        public ar(T1 item1, T2 item2)
+        public TelPostAction(T1 item1, T2 item2)
         {
             Item1 = item1;
             Item2 = item2;
@@ -18,12 +18,12 @@ namespace IXVORIX
     }
 
     // Page_Browser OutgoingLogistic parameters
-    public class aa<T1, T2>
+    public class OutgoingLogisticParams<T1, T2>
     {
         [JsonProperty("parcel_id")] public T1 Item1;
         [JsonProperty("ship_name")] public T2 Item2;
 
-        public aa(T1 item1, T2 item2)
+        public OutgoingLogisticParams(T1 item1, T2 item2)
         {
             Item1 = item1;
             Item2 = item2;
@@ -31,14 +31,14 @@ namespace IXVORIX
     }
 
     // payment actions of one parcel
-    public class ab<T1, T2, T3, T4>
+    public class ParcelPostAction<T1, T2, T3, T4>
     {
         [JsonProperty("action")] public T1 Item1;
         [JsonProperty("username")] public T2 Item2;
         [JsonProperty("password")] public T3 Item3;
         [JsonProperty("parcel_id")] public T4 Item4;
 
-        public ab(T1 item1, T2 item2, T3 item3, T4 item4)
+        public ParcelPostAction(T1 item1, T2 item2, T3 item3, T4 item4)
         {
             Item1 = item1;
             Item2 = item2;
@@ -48,13 +48,13 @@ namespace IXVORIX
     }
 
     // simple_selftake_fee_calculator
-    public class ba<T1, T2, T3>
+    public class WeightPostAction<T1, T2, T3>
     {
         [JsonProperty("action")] public T1 Item1;
         [JsonProperty("userid")] public T2 Item2;
         [JsonProperty("weight")] public T3 Item3;
 
-        public ba(T1 item1, T2 item2, T3 item3)
+        public WeightPostAction(T1 item1, T2 item2, T3 item3)
         {
             Item1 = item1;
             Item2 = item2;
@@ -63,14 +63,14 @@ namespace IXVORIX
     }
 
     // simple_delivery_fee_calculator
-    public class bb<T1, T2, T3, T4>
+    public class WeightAreaPostAction<T1, T2, T3, T4>
     {
         [JsonProperty("action")] public T1 Item1;
         [JsonProperty("userid")] public T2 Item2;
         [JsonProperty("weight")] public T3 Item3;
         [JsonProperty("area")] public T4 Item4;
 
-        public bb(T1 item1, T2 item2, T3 item3, T4 item4)
+        public WeightAreaPostAction(T1 item1, T2 item2, T3 item3, T4 item4)
         {
             Item1 = item1;
             Item2 = item2;
@@ -80,7 +80,7 @@ namespace IXVORIX
     }
 
     // dimensional_weight_calculator
-    public class bc<T1, T2, T3, T4, T5>
+    public class DimensionsPostAction<T1, T2, T3, T4, T5>
     {
         [JsonProperty("action")] public T1 Item1;
         [JsonProperty("userid")] public T2 Item2;
@@ -88,7 +88,7 @@ namespace IXVORIX
         [JsonProperty("dy")] public T4 Item4;
         [JsonProperty("dz")] public T5 Item5;
 
-        public bc(T1 item1, T2 item2, T3 item3, T4 item4, T5 item5)
+        public DimensionsPostAction(T1 item1, T2 item2, T3 item3, T4 item4, T5 item5)
         {
             Item1 = item1;
             Item2 = item2;

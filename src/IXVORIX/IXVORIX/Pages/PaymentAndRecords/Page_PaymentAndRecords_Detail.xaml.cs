@@ -114,7 +114,7 @@ namespace IXVORIX.Pages.PaymentAndRecords
             }), true);          
             Libs.AddTapGestureRecognizer(frame_tab_logistic, new Command(() =>
             {
-                aa<string, string> logisticParams = new aa<string, string>(paymentrecord.parcel_id, paymentrecord.ship_name);
+                OutgoingLogisticParams<string, string> logisticParams = new OutgoingLogisticParams<string, string>(paymentrecord.parcel_id, paymentrecord.ship_name);
                 Navigation.PushAsync(new Page_Browser(BrowserPageType.OutgoingLogistic, JObject.FromObject(logisticParams)));
             }), true);
             Libs.AddTapGestureRecognizer(frame_invoice, new Command(async () =>
@@ -159,7 +159,7 @@ namespace IXVORIX.Pages.PaymentAndRecords
             UserDialogs.Instance.ShowLoading("Loading...", MaskType.Gradient);
             var paymentOptions = new System.Collections.Generic.List<PaymentOption>();
             {
-                ab<string, string, string, string> postData = new ab<string, string, string, string>("get_payment_info", UserAccountManager.Username, UserAccountManager.UserPassword, paymentrecord.parcel_id);
+                ParcelPostAction<string, string, string, string> postData = new ParcelPostAction<string, string, string, string>("get_payment_info", UserAccountManager.Username, UserAccountManager.UserPassword, paymentrecord.parcel_id);
                 JObject result = await Libs.StandardJsonPostRequest(this, "https://www.parcelportal.example/mint_app/action.php", postData, false, false);
                 if (result != null)
                 {
@@ -220,7 +220,7 @@ namespace IXVORIX.Pages.PaymentAndRecords
 
         async Task PostNotify()
         {
-            ab<string, string, string, string> postData = new ab<string, string, string, string>("user_notify_finished_payment", UserAccountManager.Username, UserAccountManager.UserPassword, paymentrecord.parcel_id);
+            ParcelPostAction<string, string, string, string> postData = new ParcelPostAction<string, string, string, string>("user_notify_finished_payment", UserAccountManager.Username, UserAccountManager.UserPassword, paymentrecord.parcel_id);
             JObject result = await Libs.StandardJsonPostRequest(this, "https://www.parcelportal.example/mint_app/action.php", postData, false, false);
             if (result != null)
             {
@@ -272,7 +272,7 @@ namespace IXVORIX.Pages.PaymentAndRecords
 
         async Task<bool?> CheckHasPaidRecord(string parcel_id)
         {
-            ab<string, string, string, string> postData = new ab<string, string, string, string>("get_parcel_pending_payments", UserAccountManager.Username, UserAccountManager.UserPassword, parcel_id);
+            ParcelPostAction<string, string, string, string> postData = new ParcelPostAction<string, string, string, string>("get_parcel_pending_payments", UserAccountManager.Username, UserAccountManager.UserPassword, parcel_id);
             JObject result = await Libs.StandardJsonPostRequest(this, "https://www.parcelportal.example/mint_app/action.php", postData, false, false);
             if (result != null)
             {
@@ -297,7 +297,7 @@ namespace IXVORIX.Pages.PaymentAndRecords
 
         async Task<bool> DeleteOrder(string parcel_id)
         {
-            ab<string, string, string, string> postData = new ab<string, string, string, string>("user_cancel_payment_order", UserAccountManager.Username, UserAccountManager.UserPassword, parcel_id);
+            ParcelPostAction<string, string, string, string> postData = new ParcelPostAction<string, string, string, string>("user_cancel_payment_order", UserAccountManager.Username, UserAccountManager.UserPassword, parcel_id);
             JObject result = await Libs.StandardJsonPostRequest(this, "https://www.parcelportal.example/mint_app/action.php", postData, false, false);
             if (result != null)
             {

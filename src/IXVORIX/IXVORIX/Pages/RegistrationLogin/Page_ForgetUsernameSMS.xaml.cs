@@ -97,8 +97,8 @@ namespace IXVORIX.Pages
 
         private async Task RequestUsernameSMS(string user_tel)
         {
-            ar<string, string> ar = new ar<string, string>("forget_username_request_sms", user_tel);
-            var rs = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", ar, hideErrors: false, showRaw: false);
+            TelPostAction<string, string> postData = new TelPostAction<string, string>("forget_username_request_sms", user_tel);
+            var rs = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", postData, hideErrors: false, showRaw: false);
             if (rs != null)
             {
                 if ((string)rs["code"] == "10000")

@@ -180,7 +180,7 @@ namespace IXVORIX.Pages
                     selftake_cal.IsEnabled = false;
                     sl_selftake_result.Children.Clear();
 
-                    var post = new ba<String, String, String>("simple_selftake_fee_calculator",
+                    var post = new WeightPostAction<String, String, String>("simple_selftake_fee_calculator",
                         UserAccountManager.UserID, weight);
 
                     UserDialogs.Instance.ShowLoading("Loading...", MaskType.Black);
@@ -256,7 +256,7 @@ namespace IXVORIX.Pages
                     delivery_cal.IsEnabled = false;
                     sl_delivery_result.Children.Clear();
 
-                    var post = new bb<String, String, String, String>("simple_delivery_fee_calculator",
+                    var post = new WeightAreaPostAction<String, String, String, String>("simple_delivery_fee_calculator",
                         UserAccountManager.UserID, weight, passCode);
 
                     Libs.FadePageForLoading(sl_main, false);
@@ -341,7 +341,7 @@ namespace IXVORIX.Pages
             {
                 dweight_cal.IsEnabled = false;
 
-                var post = new bc<String, String, String, String, String>("dimensional_weight_calculator",
+                var post = new DimensionsPostAction<String, String, String, String, String>("dimensional_weight_calculator",
                     UserAccountManager.UserID, dx, dy, dz);
 
                 Libs.FadePageForLoading(sl_main, false);
