@@ -2,7 +2,6 @@
 // A stream source hands its stream on when the image view asks for it.
 using System;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -27,7 +26,7 @@ namespace Xamarin.Forms
             return new StreamImageSource { Stream = stream };
         }
 
-        public static ImageSource FromResource(string resource, Assembly sourceAssembly = null)
+        public static ImageSource FromResource(string resource)
         {
             return new ResourceImageSource { Resource = resource };
         }

@@ -115,20 +115,19 @@ namespace IXVORIX
                     if ((httpResponse != null) && (httpResponse.IsSuccessStatusCode))
                     {
                         var result = await httpResponse.Content.ReadAsStringAsync();
-                        var htmlRetAns = result;
 
                         if (showRaw)
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                await Clipboard.SetTextAsync(htmlRetAns);
+                                await Clipboard.SetTextAsync(result);
                             });
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                await page.DisplayAlert("response", htmlRetAns, "OK");
+                                await page.DisplayAlert("response", result, "OK");
                             });
                         }
-                        return JObject.Parse(htmlRetAns);
+                        return JObject.Parse(result);
 
                     }
                     else
@@ -280,7 +279,7 @@ namespace IXVORIX
 
         public static string EscapeDangerousChar(string str, char replacement = ' ')
         {
-            var sArr = str.Replace('\\', replacement)
+            return str.Replace('\\', replacement)
                 .Replace('%', replacement)
                 .Replace('?', replacement)
                 .Replace('<', replacement)
@@ -295,7 +294,6 @@ namespace IXVORIX
                 .Replace('`', replacement)
                 .Replace('\"', replacement)
                 .Replace('\'', replacement);
-            return sArr;
         }
 
 

@@ -91,7 +91,6 @@ namespace IXVORIX.Pages
                     return;
 
                 var item = (NEWS_ITEM)((ListView)sender).SelectedItem;
-                var index = NewsCollection.IndexOf(item);
 
                 //建新event事件再呼叫新檔案
                 var myParams = new

@@ -312,8 +312,6 @@ namespace IXVORIX.Pages.InventoryStock
 
         CategoryObject GenerateCategoryObject(InventoryCategory cate)
         {
-            var cc_img = cate.icon_url;
-
             StackLayout stack = new StackLayout()
             {
                 Spacing = 0,
@@ -345,7 +343,7 @@ namespace IXVORIX.Pages.InventoryStock
                 WidthRequest = 40,
                 HeightRequest = 40,
                 BackgroundColor = ColorResource.Color_LightGray,
-                Source = cc_img,
+                Source = cate.icon_url,
                 Margin = new Thickness(0)
             };
 

@@ -181,7 +181,7 @@ namespace IXVORIX.Pages.InventoryStock
                 CornerRadius = 10,
                 HasShadow = false,
                 BackgroundColor = Color.Transparent,
-                Padding = (Thickness)(0),
+                Padding = 0,
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.EndAndExpand
             };

@@ -52,10 +52,9 @@ namespace IXVORIX.Pages.ManageAddress {
 
             this.lv_subdistrict.ItemTapped += async (sender, args) =>
             {
-                var e = ((ListView)sender).SelectedItem as ListItemObject;
-                var code = e.subdistrict_code;
+                var item = ((ListView)sender).SelectedItem as ListItemObject;
 
-                newAddressObject.subdistrict = code;
+                newAddressObject.subdistrict = item.subdistrict_code;
 
                 await Navigation.PushAsync(new Page_ManageAddress_AddStep4(
                     newAddressObject
@@ -96,8 +95,7 @@ namespace IXVORIX.Pages.ManageAddress {
             Acr.UserDialogs.UserDialogs.Instance.HideLoading();
         }
         void Handle_SearchButtonPressed(object sender, EventArgs e) {
-            var s = sb_searchbar.Text;
-            RenderListView(s);
+            RenderListView(sb_searchbar.Text);
         }
 
         void Handle_SearchTextChanged(object sender, TextChangedEventArgs e) {

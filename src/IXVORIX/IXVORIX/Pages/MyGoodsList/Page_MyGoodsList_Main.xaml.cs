@@ -431,12 +431,9 @@ namespace IXVORIX.Pages
             for (int i = 0; i < InList.Count; i++)
             {
                 var invoice = InList[i].incoming_invoice;
-                var local_no = InList[i].local_no;
-                var express_code = InList[i].express_code;
                 var express_name = InList[i].express_name;
                 var incoming_parcel_id = InList[i].incoming_parcel_id;
                 var register_date = InList[i].client_reg_date;
-                var client_reg_time = InList[i].client_reg_time;
                 var remark = InList[i].remark;
 
                 //  ui - begin
@@ -650,8 +647,6 @@ namespace IXVORIX.Pages
             for (int i = 0; i < InList.Count; i++)
             {
                 var invoice = InList[i].incoming_invoice;
-                var local_no = InList[i].local_no;
-                var express_code = InList[i].express_code;
                 var incoming_parcel_id = InList[i].incoming_parcel_id;
                 var incoming_date = InList[i].incoming_date;
                 var client_reg_time = InList[i].storage_day_remain;

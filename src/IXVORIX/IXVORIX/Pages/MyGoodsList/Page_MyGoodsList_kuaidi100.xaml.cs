@@ -31,8 +31,7 @@ namespace IXVORIX.Pages
             {
                 return;
             }
-            string source_url = "";
-            source_url = "https://www.obsatec.com/mint_app/action.php?act=open_incoming_logistic_webpage&express_code=" + express_code + "&incoming_invoice=" + invoice;
+            string source_url = "https://www.obsatec.com/mint_app/action.php?act=open_incoming_logistic_webpage&express_code=" + express_code + "&incoming_invoice=" + invoice;
             wv_kuaidi100.Source = source_url;
         }
 

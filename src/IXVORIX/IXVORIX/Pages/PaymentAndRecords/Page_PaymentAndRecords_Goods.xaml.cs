@@ -27,9 +27,7 @@ namespace IXVORIX.Pages.PaymentAndRecords
             RenderIncomingItems();
             RenderInventoryItems();
 
-            bool visible = false;
-            visible = paymentrecord.InventoryOrdersList.Length != 0;
-            frame_inventory_detail.IsVisible = visible;
+            frame_inventory_detail.IsVisible = paymentrecord.InventoryOrdersList.Length != 0;
         }
 
         Lang lang = new Lang();

@@ -113,9 +113,9 @@ namespace IXVORIX.Pages.PaymentAndRecords
 			lb_no_edit_after_pay.Text = lang.DontEditAfterPay;
 			lb_order_id.Text = paymentrecord.parcel_order_id;
 
-			img_taobao.Source = ImageSource.FromResource("IXVORIX.Resources.Images.ui.payment_gototaobao.png", null);
-			img_alihk.Source = ImageSource.FromResource("IXVORIX.Resources.Images.ui.payment_alihk.png", null);
-			img_paydollar_octopus.Source = ImageSource.FromResource("IXVORIX.Resources.Images.ui.payment_octopus3.png", null);
+			img_taobao.Source = ImageSource.FromResource("IXVORIX.Resources.Images.ui.payment_gototaobao.png");
+			img_alihk.Source = ImageSource.FromResource("IXVORIX.Resources.Images.ui.payment_alihk.png");
+			img_paydollar_octopus.Source = ImageSource.FromResource("IXVORIX.Resources.Images.ui.payment_octopus3.png");
 
 			lb_pay_taobao.Text = lang.PaymentTaobao + " (" + lang.RMB + lang.Pay + ")";
 			lb_alihk.Text = lang.PaymentAliHK + " (" + lang.HKD + lang.Pay + ")";

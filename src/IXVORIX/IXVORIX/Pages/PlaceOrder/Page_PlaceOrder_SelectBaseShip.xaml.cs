@@ -158,7 +158,7 @@ namespace IXVORIX.Pages.PlaceOrder
                         }
                     }
                 };
-                Libs.AddTapGestureRecognizer((StackLayout)frameBuilder.Content, new Command(() =>
+                Libs.AddTapGestureRecognizer(frameBuilder.Content, new Command(() =>
                 {
                     BaseObjClicked(baseShipObject);
                 }), true);

@@ -19,7 +19,7 @@ namespace IXVORIX.Pages.PlaceOrder
         private bool IsLoaded;
 
 
-        public Page_PlaceOrder_SelectSecondShip(PlaceOrderObject placeOrderObj, object SecondListArray)
+        public Page_PlaceOrder_SelectSecondShip(PlaceOrderObject placeOrderObj, SFLockerObject[] backupLockers)
         {
             this.ToolbarItems.Add(new ToolbarItem
             {
@@ -30,7 +30,7 @@ namespace IXVORIX.Pages.PlaceOrder
             this.placeOrderObject = placeOrderObj;
             InitializeComponent();
             Libs.PageInit(this);
-            this.SFLockerBackupArray = (SFLockerObject[])SecondListArray;
+            this.SFLockerBackupArray = backupLockers;
             this.Title = BookManager.CurrentBook.Select + BookManager.VocabSpace + this.lang.BackupLocker;
             this.sb_searchbar.Placeholder = BookManager.CurrentBook.Search;
             this.lb_top_info1.Text = this.lang.MainLocker + "：" + this.placeOrderObject.SFLockerObject.ship_name + "-" + this.placeOrderObject.SFLockerObject.address_code;
@@ -41,8 +41,7 @@ namespace IXVORIX.Pages.PlaceOrder
             this.lv_avashiplist.ItemTapped += async (object sender, ItemTappedEventArgs args) =>
             {
                 var obj = (ListItemObject)((ListView)sender).SelectedItem;
-                var MyItem = obj.SFLockerObjectBackup;
-                this.placeOrderObject.SFLockerBackupObject = MyItem;
+                this.placeOrderObject.SFLockerBackupObject = obj.SFLockerObjectBackup;
                 await this.Navigation.PushAsync(new Page_PlaceOrder_ShipDetail(this.placeOrderObject, true));
                 ((ListView)sender).SelectedItem = null;
             };
@@ -73,12 +72,11 @@ namespace IXVORIX.Pages.PlaceOrder
                     {
                         var SF = SFLockerBackupArray[i];
                         var Available = this.placeOrderObject.AvailableShipObject;
-                        var address = SF.fulladdress;
                         this.ListObjCollection.Add(new ListItemObject()
                         {
                             availableShipObject = Available,
                             SFLockerObjectBackup = SF,
-                            address_text = address,
+                            address_text = SF.fulladdress,
                             isAvailable = Available.available,
                             isNotAvailable = !Available.available,
                             fee_1 = lang.Fee,

@@ -98,7 +98,7 @@ namespace IXVORIX.Pages
             //
             // Send Requests
             //
-            JObject json = await Libs.StandardJsonPostRequest(this, "https://www.app-server.example/mint_app/action.php", parameters, true, false);
+            await Libs.StandardJsonPostRequest(this, "https://www.app-server.example/mint_app/action.php", parameters, true, false);
         }
     }
 }

@@ -156,7 +156,7 @@ namespace IXVORIX.Pages
         {
             if (!String.IsNullOrEmpty(et_selftake_weight.Text))
             {
-                String weight = et_selftake_weight.Text.ToString();
+                String weight = et_selftake_weight.Text;
 
                 bool correctEntry = true;
                 try
@@ -231,8 +231,8 @@ namespace IXVORIX.Pages
         {
             if (!String.IsNullOrEmpty(et_delivery_weight.Text))
             {
-                String weight = et_delivery_weight.Text.ToString();
-                String passCode = cb_9001.IsChecked ? "9001" : "9002";
+                String weight = et_delivery_weight.Text;
+                String areaCode = cb_9001.IsChecked ? "9001" : "9002";
                 
                 bool correctEntry = true;
                 try
@@ -257,7 +257,7 @@ namespace IXVORIX.Pages
                     sl_delivery_result.Children.Clear();
 
                     var post = new WeightAreaPostAction<String, String, String, String>("simple_delivery_fee_calculator",
-                        UserAccountManager.UserID, weight, passCode);
+                        UserAccountManager.UserID, weight, areaCode);
 
                     Libs.FadePageForLoading(sl_main, false);
                     var r = await Libs.StandardJsonPostRequest(this, "https://www.parcel-service.example/mint_app/action.php", post, false, false);
@@ -308,9 +308,9 @@ namespace IXVORIX.Pages
             if (String.IsNullOrEmpty(et_dweight_dy.Text)) { return; }
             if (String.IsNullOrEmpty(et_dweight_dz.Text)) { return; }
 
-            String dx = et_dweight_dx.Text.ToString();
-            String dy = et_dweight_dy.Text.ToString();
-            String dz = et_dweight_dz.Text.ToString();
+            String dx = et_dweight_dx.Text;
+            String dy = et_dweight_dy.Text;
+            String dz = et_dweight_dz.Text;
 
             bool correctEntry = true;
             try
