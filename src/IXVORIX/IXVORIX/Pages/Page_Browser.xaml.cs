@@ -29,7 +29,7 @@ namespace IXVORIX.Pages
 
         void SurfToPage(BrowserPageType browserPage, JObject jObject)
         {
-            string domain = "https://www.parcelhub.example/mint_app/action.php";
+            string actionUrl = "https://www.parcelhub.example/mint_app/action.php";
 
             switch (browserPage)
             {
@@ -39,7 +39,7 @@ namespace IXVORIX.Pages
                         string news_id = jObject["news_id"].ToString();
                         string is_hot_news = jObject["is_hot_news"].ToString();
                         //讀取新聞本文
-                        wv_main.Source = domain + "?act=redirect_one_news_webpage&news_id=" + news_id + "&is_hot_news=" + is_hot_news;
+                        wv_main.Source = actionUrl + "?act=redirect_one_news_webpage&news_id=" + news_id + "&is_hot_news=" + is_hot_news;
                         break;
                     }
                 case BrowserPageType.Billboard:
@@ -51,7 +51,7 @@ namespace IXVORIX.Pages
                 case BrowserPageType.OutgoingLogistic:
                     {
                         Title = (string)jObject["ship_name"];
-                        wv_main.Source = Libs.MemberWebViewSource(domain + "?act=open_outgoing_logistic_webpage&parcel_id=" + (string)jObject["parcel_id"]);
+                        wv_main.Source = Libs.MemberWebViewSource(actionUrl + "?act=open_outgoing_logistic_webpage&parcel_id=" + (string)jObject["parcel_id"]);
                         break;
                     }
                 case BrowserPageType.GoogleMapSelftake:
@@ -62,7 +62,7 @@ namespace IXVORIX.Pages
                 case BrowserPageType.GoogleMapOnePoint:
                     {
                         Title = (string)jObject["ship_name"];
-                        wv_main.Source = domain + "?act=google_map_one_place&ship_id=" + (string)jObject["ship_id"];
+                        wv_main.Source = actionUrl + "?act=google_map_one_place&ship_id=" + (string)jObject["ship_id"];
                         break;
                     }
 

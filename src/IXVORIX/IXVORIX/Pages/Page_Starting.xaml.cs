@@ -354,23 +354,23 @@ namespace IXVORIX.Pages
             try
             {
 
-                Environment.SpecialFolder errorFilePath = Environment.SpecialFolder.MyDocuments;
+                Environment.SpecialFolder logFolder = Environment.SpecialFolder.MyDocuments;
                 switch (Device.RuntimePlatform)
                 {
                     case Device.iOS:
-                        errorFilePath = Environment.SpecialFolder.Resources;
+                        logFolder = Environment.SpecialFolder.Resources;
                         break;
                     case Device.Android:
-                        errorFilePath = Environment.SpecialFolder.MyDocuments;
+                        logFolder = Environment.SpecialFolder.MyDocuments;
                         break;
                 }
 
 
-                string errorFile = Environment.GetFolderPath(errorFilePath);
+                string logFolderPath = Environment.GetFolderPath(logFolder);
 
-                string rev_filePath = System.IO.Path.Combine(errorFile, "OBSATECCrash.log");
+                string crashLogPath = System.IO.Path.Combine(logFolderPath, "OBSATECCrash.log");
 
-                if (!System.IO.File.Exists(rev_filePath))
+                if (!System.IO.File.Exists(crashLogPath))
                 {
                     return;
                 }
@@ -378,7 +378,7 @@ namespace IXVORIX.Pages
                 var content = "Failed to read log";
                 try
                 {
-                    content = System.IO.File.ReadAllText(rev_filePath);
+                    content = System.IO.File.ReadAllText(crashLogPath);
                 }
                 catch { }
 
@@ -398,7 +398,7 @@ namespace IXVORIX.Pages
                 catch { }
 
                 if (response != null)
-                    System.IO.File.Delete(rev_filePath);
+                    System.IO.File.Delete(crashLogPath);
             }
             catch { }
         }

@@ -196,13 +196,13 @@ namespace IXVORIX.Pages.InventoryStock
 
         private void RenderCartButtonInfo()
         {
-            int x = 0;
+            int totalAmount = 0;
             for (int i = 0; i < shoppingCartList.Count; i++)
             {
-                x += shoppingCartList[i].OrderAmount;
+                totalAmount += shoppingCartList[i].OrderAmount;
             }
 
-            lb_cart_info.Text = "( " + x.ToString() + " )";
+            lb_cart_info.Text = "( " + totalAmount.ToString() + " )";
         }
 
         async Task DownloadOneCategoryGroupContent(string category_id)
@@ -414,10 +414,10 @@ namespace IXVORIX.Pages.InventoryStock
                 }
                 else
                 {
-                    PlaceOrderObject.InventoryOrder radioObj = new PlaceOrderObject.InventoryOrder();
-                    radioObj.item = item;
-                    radioObj.OrderAmount = 1;
-                    shoppingCartList.Add(radioObj);
+                    PlaceOrderObject.InventoryOrder order = new PlaceOrderObject.InventoryOrder();
+                    order.item = item;
+                    order.OrderAmount = 1;
+                    shoppingCartList.Add(order);
                 }
                 CartButtonClicked();
             };

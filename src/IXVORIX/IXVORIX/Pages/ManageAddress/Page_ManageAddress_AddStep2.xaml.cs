@@ -115,8 +115,8 @@ namespace IXVORIX.Pages.ManageAddress
 		}
 		private async Task DownloadAddressCodeList()
 		{
-			RequestParams<string, string, string> p1 = new RequestParams<string, string, string>("get_address_code_list", UserAccountManager.Username, UserAccountManager.UserPassword);
-			JObject result = await Libs.StandardJsonPostRequest(this, "https://api.example/mint_app/action.php", p1, false, false);
+			RequestParams<string, string, string> requestParams = new RequestParams<string, string, string>("get_address_code_list", UserAccountManager.Username, UserAccountManager.UserPassword);
+			JObject result = await Libs.StandardJsonPostRequest(this, "https://api.example/mint_app/action.php", requestParams, false, false);
 			if (result != null)
 			{
 				if ((string)result["code"] == "10000")

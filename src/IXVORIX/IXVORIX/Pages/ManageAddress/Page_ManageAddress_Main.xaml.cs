@@ -110,7 +110,7 @@ namespace IXVORIX.Pages.ManageAddress
             {
                 var AddressObj = UserAddressList[i];
 
-                StackLayout next = new StackLayout { Spacing = 0, Orientation = StackOrientation.Horizontal, BackgroundColor = Color.White };
+                StackLayout row = new StackLayout { Spacing = 0, Orientation = StackOrientation.Horizontal, BackgroundColor = Color.White };
                 StackLayout sl_infos = new StackLayout { Spacing = 0, HorizontalOptions = LayoutOptions.StartAndExpand, Padding = new Thickness(20, 5, 5, 5), VerticalOptions = LayoutOptions.CenterAndExpand };
                 StackLayout sl_next = new StackLayout { Spacing = 0, MinimumWidthRequest = 50, WidthRequest = 50, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.FillAndExpand };
                 StackLayout sl_name_tel = new StackLayout { Spacing = 6, Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.Center };
@@ -120,14 +120,14 @@ namespace IXVORIX.Pages.ManageAddress
                 sl_infos.Children.Add(new Label { Text = AddressObj.address, FontSize = 15, TextColor = ColorResource.Color_FadeBlack });
                 sl_next.Children.Add(new CachedImage { WidthRequest = 25, HeightRequest = 25, Margin = 0, Source = ColorResource.ImgSource_Forward, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand });
 
-                next.Children.Add(sl_infos);
-                next.Children.Add(sl_next);
-                Libs.AddTapGestureRecognizer(next, new Command(() => { AddressClicked(AddressObj); }), true);
+                row.Children.Add(sl_infos);
+                row.Children.Add(sl_next);
+                Libs.AddTapGestureRecognizer(row, new Command(() => { AddressClicked(AddressObj); }), true);
 
                 double MinHeight = 90;
-                if (next.Height < MinHeight) { next.HeightRequest = MinHeight; next.MinimumHeightRequest = MinHeight; }
+                if (row.Height < MinHeight) { row.HeightRequest = MinHeight; row.MinimumHeightRequest = MinHeight; }
 
-                sl_list.Children.Add(next);
+                sl_list.Children.Add(row);
                 sl_list.Children.Add(Libs.NewLineBoxView(ColorResource.Color_RefillBoxGrayLine));
             }
         }

@@ -107,28 +107,28 @@ namespace IXVORIX.Pages.MemberWarehouseInfo
         {
             UserDialogs.Instance.ShowLoading("Loading...", MaskType.Black);
 
-            var d = new
+            var postData = new
             {
                 action = "get_mainland_address",
                 username = UserAccountManager.Username,
                 password = UserAccountManager.UserPassword
             };
 
-            var rj = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", d, false, false);
-            if (rj != null)
+            var result = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", postData, false, false);
+            if (result != null)
             {
-                if ((string)rj["code"] == "10000")
+                if ((string)result["code"] == "10000")
                 {
-                    lb_address_province.Text = (string)rj["result"][0]["province"];
-                    lb_address_city.Text = (string)rj["result"][0]["city"];
-                    lb_address_post_code.Text = (string)rj["result"][0]["post_code"];
-                    lb_address_address.Text = (string)rj["result"][0]["address"];
-                    lb_address_name.Text = (string) rj["result"][0]["name"];
-                    lb_address_tel.Text = (string)rj["result"][0]["tel"];
+                    lb_address_province.Text = (string)result["result"][0]["province"];
+                    lb_address_city.Text = (string)result["result"][0]["city"];
+                    lb_address_post_code.Text = (string)result["result"][0]["post_code"];
+                    lb_address_address.Text = (string)result["result"][0]["address"];
+                    lb_address_name.Text = (string) result["result"][0]["name"];
+                    lb_address_tel.Text = (string)result["result"][0]["tel"];
                 }
                 else
                 {
-                    await DisplayAlert("錯誤", "連線失敗: 未知錯誤\n" + (string)rj["message"], "OK");
+                    await DisplayAlert("錯誤", "連線失敗: 未知錯誤\n" + (string)result["message"], "OK");
                 }
             }
 

@@ -649,7 +649,7 @@ namespace IXVORIX.Pages
                 var invoice = InList[i].incoming_invoice;
                 var incoming_parcel_id = InList[i].incoming_parcel_id;
                 var incoming_date = InList[i].incoming_date;
-                var client_reg_time = InList[i].storage_day_remain;
+                var storage_day_remain = InList[i].storage_day_remain;
                 var remark = InList[i].remark;
                 var isdimension = InList[i].isdimension;
                 var weight = InList[i].payment_weight;
@@ -775,7 +775,7 @@ namespace IXVORIX.Pages
                         },
                         new Label
                         {
-                            Text = client_reg_time +lang.Days,
+                            Text = storage_day_remain +lang.Days,
                             TextColor = ColorResource.Color_FadeBlack,
                             FontSize = 14,
                             HorizontalOptions = LayoutOptions.Start,

@@ -178,9 +178,9 @@ namespace IXVORIX.Pages.PaymentAndRecords
                     for (int i = 0; i < ((JArray)result["result"]).Count; i++)
                     {
                         // Incoming Data
-                        JArray iTemp = (JArray)result["result"][i]["incoming_data"];
-                        PaymentRecordObject.IncomingDataObject[] incoming_data_temp = new PaymentRecordObject.IncomingDataObject[iTemp.Count];
-                        for (int i2 = 0; i2 < iTemp.Count; i2++)
+                        JArray incomingArray = (JArray)result["result"][i]["incoming_data"];
+                        PaymentRecordObject.IncomingDataObject[] incoming_data_temp = new PaymentRecordObject.IncomingDataObject[incomingArray.Count];
+                        for (int i2 = 0; i2 < incomingArray.Count; i2++)
                         {
                             incoming_data_temp[i2] = new PaymentRecordObject.IncomingDataObject
                             {
@@ -201,20 +201,20 @@ namespace IXVORIX.Pages.PaymentAndRecords
                         if (result["result"][i]["inventory_data"] != null &&
                             result["result"][i]["inventory_data"] is JArray)
                         {
-                            JArray iTemp2 = (JArray)result["result"][i]["inventory_data"];
-                            inventoryorders_temp = new PaymentRecordObject.InventoryOrder[iTemp2.Count];
+                            JArray inventoryArray = (JArray)result["result"][i]["inventory_data"];
+                            inventoryorders_temp = new PaymentRecordObject.InventoryOrder[inventoryArray.Count];
                             for (int i2 = 0; i2 < inventoryorders_temp.Length; i2++)
                             {
                                 inventoryorders_temp[i2] = new PaymentRecordObject.InventoryOrder()
                                 {
-                                    stock_code = (string)iTemp2[i2]["stock_code"],
-                                    OrderAmount = int.Parse((string)iTemp2[i2]["order_amount"]),
-                                    price = (string)iTemp2[i2]["price"],
-                                    payment_weight = (string)iTemp2[i2]["payment_weight"],
-                                    group_name_zh = (string)iTemp2[i2]["group_name_zh"],
-                                    group_name_en = (string)iTemp2[i2]["group_name_en"],
-                                    name_zh = (string)iTemp2[i2]["name_zh"],
-                                    name_en = (string)iTemp2[i2]["name_en"],
+                                    stock_code = (string)inventoryArray[i2]["stock_code"],
+                                    OrderAmount = int.Parse((string)inventoryArray[i2]["order_amount"]),
+                                    price = (string)inventoryArray[i2]["price"],
+                                    payment_weight = (string)inventoryArray[i2]["payment_weight"],
+                                    group_name_zh = (string)inventoryArray[i2]["group_name_zh"],
+                                    group_name_en = (string)inventoryArray[i2]["group_name_en"],
+                                    name_zh = (string)inventoryArray[i2]["name_zh"],
+                                    name_en = (string)inventoryArray[i2]["name_en"],
                                 };
                             }
                         }
@@ -509,9 +509,9 @@ namespace IXVORIX.Pages.PaymentAndRecords
 
         }
 
-        void RecordClicked(PaymentRecordObject records)
+        void RecordClicked(PaymentRecordObject record)
         {
-            Navigation.PushAsync(new Page_PaymentAndRecords_Detail(records));
+            Navigation.PushAsync(new Page_PaymentAndRecords_Detail(record));
         }
 
         /// <summary>

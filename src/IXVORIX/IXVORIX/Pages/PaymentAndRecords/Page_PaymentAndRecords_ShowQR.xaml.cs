@@ -113,12 +113,12 @@ namespace IXVORIX.Pages.PaymentAndRecords
         {
             var qrWaybillStr = paymentRecord.outgoing_invoice;
 
-            int screenWidth = 350;
+            int frameWidth = 350;
 
             try
             {
                 if (frame_qr_text.Width > 0)
-                    screenWidth = (int)Math.Floor(frame_qr_text.Width);
+                    frameWidth = (int)Math.Floor(frame_qr_text.Width);
             }
             catch (Exception)
             { }
@@ -127,7 +127,7 @@ namespace IXVORIX.Pages.PaymentAndRecords
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    cv_qr_code.Content = GenerateQR(qrWaybillStr, screenWidth-20);
+                    cv_qr_code.Content = GenerateQR(qrWaybillStr, frameWidth-20);
                 });
             }
             catch (Exception)

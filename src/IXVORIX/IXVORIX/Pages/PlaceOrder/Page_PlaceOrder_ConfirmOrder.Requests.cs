@@ -68,13 +68,13 @@ namespace IXVORIX.Pages.PlaceOrder
 			if (placeOrderObject.SFSelftakeObject != null) sfstore = placeOrderObject.SFSelftakeObject.address_code;
 			if (placeOrderObject.SFLockerObject != null) sfstore = placeOrderObject.SFLockerObject.address_code;
 			// prepare whole inventory order id array
-			var qtyList = new List<string>();
+			var stockCodeList = new List<string>();
 			for(int i = 0; i<placeOrderObject.InventoryOrdersList.Count; i++)
 			{
 				//change qty to id list
 				for (int j = 0; j < placeOrderObject.InventoryOrdersList[i].OrderAmount; j++)
 				{
-					qtyList.Add(placeOrderObject.InventoryOrdersList[i].item.stock_code);
+					stockCodeList.Add(placeOrderObject.InventoryOrdersList[i].item.stock_code);
 				}
 			}
 
@@ -89,7 +89,7 @@ namespace IXVORIX.Pages.PlaceOrder
 				address_id = placeOrderObject.UserAddressObject.address_id,
 				promote_code,
 				incoming_parcel_id_array = placeOrderObject.GoodsObjectArray.Select(x => x.incoming_parcel_id).ToArray(),
-				stock_code_array = qtyList.ToArray()
+				stock_code_array = stockCodeList.ToArray()
 			};
 			
 			var result = await Libs.StandardJsonPostRequest(this, "https://www.parcelhub.example/mint_app/action.php", post_obj, false, false);
@@ -195,11 +195,11 @@ namespace IXVORIX.Pages.PlaceOrder
 				{
 					string stock_code = (string)result["result"]["stock_code"];
 					string reason = (string)result["result"]["unavailable_reason"];
-					PlaceOrderObject.InventoryOrder itemName = placeOrderObject.InventoryOrdersList.FirstOrDefault(x => x.item.stock_code == stock_code);
+					PlaceOrderObject.InventoryOrder order = placeOrderObject.InventoryOrdersList.FirstOrDefault(x => x.item.stock_code == stock_code);
 					string name = "";
-					if (itemName != null)
+					if (order != null)
 					{
-						name = itemName.item.name_zh;
+						name = order.item.name_zh;
 					}
 					await DisplayAlert("商品已不能購買", "「" + name + "」" + reason + "。請修改購買數量後再合併。", "OK");
 					Navigation.PopAsync();
@@ -224,13 +224,13 @@ namespace IXVORIX.Pages.PlaceOrder
 			if (placeOrderObject.SFSelftakeObject != null) sfstore = placeOrderObject.SFSelftakeObject.address_code;
 			if (placeOrderObject.SFLockerObject != null) sfstore = placeOrderObject.SFLockerObject.address_code;
 			// prepare whole inventory order id array
-			var qtyList = new List<string>();
+			var stockCodeList = new List<string>();
 			for (int i = 0; i < placeOrderObject.InventoryOrdersList.Count; i++)
 			{
 				//change qty to id list
 				for (int j = 0; j < placeOrderObject.InventoryOrdersList[i].OrderAmount; j++)
 				{
-					qtyList.Add(placeOrderObject.InventoryOrdersList[i].item.stock_code);
+					stockCodeList.Add(placeOrderObject.InventoryOrdersList[i].item.stock_code);
 				}
 			}
 			//POST OBJECT
@@ -247,7 +247,7 @@ namespace IXVORIX.Pages.PlaceOrder
 				sf_code = sfstore,
 				sf_sublocker = placeOrderObject.SFLockerBackupObject == null ? "" : placeOrderObject.SFLockerBackupObject.address_code,
 				need_recipet = cb_need_recipet.IsChecked ? "1":"0",
-				stock_code_array = qtyList.ToArray()
+				stock_code_array = stockCodeList.ToArray()
 			};
 
 			var result = await Libs.StandardJsonPostRequest(this, "https://www.parcelhub.example/mint_app/action.php", post_obj, false, false);
@@ -288,11 +288,11 @@ namespace IXVORIX.Pages.PlaceOrder
 				{
 					string stock_code = (string)result["result"]["stock_code"];
 					string reason = (string)result["result"]["unavailable_reason"];
-					PlaceOrderObject.InventoryOrder itemName = placeOrderObject.InventoryOrdersList.FirstOrDefault(x => x.item.stock_code == stock_code);
+					PlaceOrderObject.InventoryOrder order = placeOrderObject.InventoryOrdersList.FirstOrDefault(x => x.item.stock_code == stock_code);
 					string name = "";
-					if (itemName != null)
+					if (order != null)
 					{
-						name = itemName.item.name_zh;
+						name = order.item.name_zh;
 					}
 					await DisplayAlert("商品已不能購買", "「" + name + "」" + reason + "。請修改購買數量後再合併。", "OK");
 					Navigation.PopAsync();

@@ -125,7 +125,7 @@ namespace IXVORIX.Pages.PlaceOrder
                 ship_id = placeOrderObject.AvailableShipObject.ship_id,
                 base_id = placeOrderObject.AvailableShipObject.base_id,
                 address_id = placeOrderObject.UserAddressObject.address_id,
-                local_no_array = placeOrderObject.GoodsObjectArray.Select(ii => ii.local_no).ToArray(),
+                local_no_array = placeOrderObject.GoodsObjectArray.Select(x => x.local_no).ToArray(),
             };
             JObject responseObj = await Libs.StandardJsonPostRequest(this, "https://www.shop-app.example/mint_app/action.php", postValues, true, false);
 
@@ -262,20 +262,20 @@ namespace IXVORIX.Pages.PlaceOrder
                 rootColumnSL.Children.Add(leftSL);
                 rootColumnSL.Children.Add(rightSL);
 
-                var placeOrderLabel = new Label { Text = data.incoming_invoice };
-                placeOrderLabel.TextColor = ColorResource.Color_FadeBlack;
-                placeOrderLabel.FontSize = 16;
-                placeOrderLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
-                placeOrderLabel.VerticalTextAlignment = TextAlignment.Center;
-                placeOrderLabel.HorizontalTextAlignment = TextAlignment.Start;
+                var invoiceLabel = new Label { Text = data.incoming_invoice };
+                invoiceLabel.TextColor = ColorResource.Color_FadeBlack;
+                invoiceLabel.FontSize = 16;
+                invoiceLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
+                invoiceLabel.VerticalTextAlignment = TextAlignment.Center;
+                invoiceLabel.HorizontalTextAlignment = TextAlignment.Start;
 
-                var placeOrderRemarkLabel = new Label { Text = data.remark };
-                placeOrderRemarkLabel.IsVisible = !String.IsNullOrEmpty(data.remark);
-                placeOrderRemarkLabel.TextColor = Color.Gray;
-                placeOrderRemarkLabel.FontSize = 16;
-                placeOrderRemarkLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
-                placeOrderRemarkLabel.VerticalTextAlignment = TextAlignment.Center;
-                placeOrderRemarkLabel.HorizontalTextAlignment = TextAlignment.Start;
+                var remarkLabel = new Label { Text = data.remark };
+                remarkLabel.IsVisible = !String.IsNullOrEmpty(data.remark);
+                remarkLabel.TextColor = Color.Gray;
+                remarkLabel.FontSize = 16;
+                remarkLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
+                remarkLabel.VerticalTextAlignment = TextAlignment.Center;
+                remarkLabel.HorizontalTextAlignment = TextAlignment.Start;
 
                 var dimensionLabel = new Label { Text = data.dimension };
                 dimensionLabel.IsVisible = data.dimension.Length > 0;
@@ -306,8 +306,8 @@ namespace IXVORIX.Pages.PlaceOrder
                 weightLabel.HorizontalOptions = LayoutOptions.Fill;
                 weightLabel.VerticalOptions = LayoutOptions.StartAndExpand;
 
-                leftSL.Children.Add(placeOrderLabel);
-                leftSL.Children.Add(placeOrderRemarkLabel);
+                leftSL.Children.Add(invoiceLabel);
+                leftSL.Children.Add(remarkLabel);
                 leftSL.Children.Add(dimensionLabel);
 
                 rightSL.Children.Add(dimensionDescLabel);

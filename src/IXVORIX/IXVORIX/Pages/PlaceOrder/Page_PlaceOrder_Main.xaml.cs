@@ -107,13 +107,13 @@ namespace IXVORIX.Pages.PlaceOrder
             ArrivedGoodsList.Clear();
             SelectedGoods.Clear();
 
-            var TempObject = new {
+            var postData = new {
                 action = "get_current_user_goods_list",
                 username = UserAccountManager.Username,
                 password = UserAccountManager.UserPassword
             };
 
-            var jsonobject = await Libs.StandardJsonPostRequest(this, "https://api.parcel-forwarder.example/app/action.php", TempObject, false, false);
+            var jsonobject = await Libs.StandardJsonPostRequest(this, "https://api.parcel-forwarder.example/app/action.php", postData, false, false);
             if (jsonobject != null)
             {
                 if ((string)jsonobject["code"] == "10000")
@@ -121,10 +121,10 @@ namespace IXVORIX.Pages.PlaceOrder
                     for (int i = 0; i < ((JArray)jsonobject["result"]).Count; i++)
                     {
                         // Additional Info Array
-                        String[] array = new String[((JArray)jsonobject["result"][i]["additional_info_array"]).Count];
+                        String[] additional_info = new String[((JArray)jsonobject["result"][i]["additional_info_array"]).Count];
                         for (int j = 0; j < ((JArray)jsonobject["result"][i]["additional_info_array"]).Count; j++)
                         {
-                            array[j] = (string)jsonobject["result"][i]["additional_info_array"][j];
+                            additional_info[j] = (string)jsonobject["result"][i]["additional_info_array"][j];
                         }
 
                         // Create Merchant Goods Objkject
@@ -145,7 +145,7 @@ namespace IXVORIX.Pages.PlaceOrder
                             over_size = ((string)jsonobject["result"][i]["over_size"] == "1") ? true : false,
                             remark = (string)jsonobject["result"][i]["remark"],
                             storage_day_remain = (string)jsonobject["result"][i]["storage_day_remain"],
-                            additional_info_array = array
+                            additional_info_array = additional_info
                         });
 
                         // Add Arrived Only to ArrivedGoodsList
@@ -201,7 +201,7 @@ namespace IXVORIX.Pages.PlaceOrder
                 var payment_weight = this_goods.payment_weight;
                 var dimension = this_goods.dimension;
                 var over_size = this_goods.over_size;
-                var additional_str = this_goods.additional_info_array;
+                var additional_info = this_goods.additional_info_array;
                 var param_color = ColorResource.Color_FadeBlack;
 
                 Frame item_frame = new Frame
@@ -298,13 +298,13 @@ namespace IXVORIX.Pages.PlaceOrder
                 main_layout.Children.Add(storage_sl);
                 if (!String.IsNullOrWhiteSpace(dimension) | isdimension | over_size) { main_layout.Children.Add(size_lb); }
 
-                if (additional_str.Length != 0)
+                if (additional_info.Length != 0)
                 {
                     main_layout.Children.Add(line_view);
 
-                    for (int j = 0; j < additional_str.Length; j++)
+                    for (int j = 0; j < additional_info.Length; j++)
                     {
-                        main_layout.Children.Add(new Label { Text = additional_str[j], TextColor = Color.DimGray, FontSize = 14f });
+                        main_layout.Children.Add(new Label { Text = additional_info[j], TextColor = Color.DimGray, FontSize = 14f });
                     }
                 }
 

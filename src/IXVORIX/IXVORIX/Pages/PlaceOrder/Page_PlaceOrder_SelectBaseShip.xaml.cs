@@ -47,11 +47,11 @@ namespace IXVORIX.Pages.PlaceOrder
                 IsDownloaded = true;
                 await DownloadBaseList();
 
-                string last_locker = Libs.GetKeyProperty("last_placed_order_object");
+                string lastorder_json = Libs.GetKeyProperty("last_placed_order_object");
 
-                if (!string.IsNullOrEmpty(last_locker))
+                if (!string.IsNullOrEmpty(lastorder_json))
                 {
-                    LastPlacedOrder lastorder_obj = JsonConvert.DeserializeObject<LastPlacedOrder>(last_locker);
+                    LastPlacedOrder lastorder_obj = JsonConvert.DeserializeObject<LastPlacedOrder>(lastorder_json);
 
                     lb_last_order.Text = lastorder_obj.ship_name_long;
                     frame_last_order.IsVisible = true;

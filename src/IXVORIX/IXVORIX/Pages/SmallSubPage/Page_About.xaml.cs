@@ -80,19 +80,19 @@ namespace IXVORIX.Pages
 
         async void btn_reboot_Clicked(object s, EventArgs e)
         {
-            string p = "";
+            string choice = "";
 
             if (Device.RuntimePlatform == "iOS")
             {
-                p = await DisplayActionSheet(null, BookManager.CurrentBook.Cancel, BookManager.CurrentBook.ReloadApp);
+                choice = await DisplayActionSheet(null, BookManager.CurrentBook.Cancel, BookManager.CurrentBook.ReloadApp);
             }
             else
             {
-                p = await DisplayActionSheet(BookManager.CurrentBook.ReloadApp + "?", null, null,
+                choice = await DisplayActionSheet(BookManager.CurrentBook.ReloadApp + "?", null, null,
                 BookManager.CurrentBook.ReloadApp, BookManager.CurrentBook.Cancel);
             }
 
-            if (p == null || p == BookManager.CurrentBook.Cancel)
+            if (choice == null || choice == BookManager.CurrentBook.Cancel)
                 return;
 
             Application.Current.MainPage = new Page_Starting();

@@ -47,7 +47,7 @@ namespace IXVORIX.Pages
 
 				await Task.Run(DownloadContent);
 
-				int tmp = 1;
+				int itemNumber = 1;
 
 				for (int x = 0; x < ItemCollection.Count; x++)
 				{
@@ -62,13 +62,13 @@ namespace IXVORIX.Pages
 						};
 
 						sl_Content.Children.Add(temp_lb_content);
-						tmp = 1;
+						itemNumber = 1;
 					}					
 					else
 					{
 						Label temp_lb_content = new Label()
 						{
-							Text = tmp++ + ". " + ItemCollection[x].load_content,
+							Text = itemNumber++ + ". " + ItemCollection[x].load_content,
 							HorizontalOptions = LayoutOptions.Start,
 							TextColor = Color.Gray,
 							FontSize = 14
@@ -90,25 +90,25 @@ namespace IXVORIX.Pages
 				userid      = UserAccountManager.UserID
 			};			
 
-			JObject p = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", myContent);
+			JObject result = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", myContent);
 
 
-			if (p != null)
+			if (result != null)
 			{
-				if ((string)p["code"] == "10000")
+				if ((string)result["code"] == "10000")
 				{
-					for (int x=0; x< ((JArray)p["result"]).Count;x++)
+					for (int x=0; x< ((JArray)result["result"]).Count;x++)
                     {
 						ItemCollection.Add(new MyListItem()
                         {
-							load_id = (string)p["result"][x]["load_id"],
-							load_content = (string)p["result"][x]["load_content"]
+							load_id = (string)result["result"][x]["load_id"],
+							load_content = (string)result["result"][x]["load_content"]
                         });
 					}
 				}
 				else
                 {
-					await Device.InvokeOnMainThreadAsync(() => DisplayAlert("錯誤", "連線失敗: 未知錯誤" + "\n" + (string)p["message"], "OK"));
+					await Device.InvokeOnMainThreadAsync(() => DisplayAlert("錯誤", "連線失敗: 未知錯誤" + "\n" + (string)result["message"], "OK"));
                 }
 			}
 		}

@@ -33,18 +33,18 @@ namespace IXVORIX.Pages
             {
                 UserDialogs.Instance.ShowLoading("Loading...", MaskType.Black);
                 await Task.Run(DownloadContent);
-                int Countsjunb = 1;
+                int itemNumber = 1;
                 for (int i = 0; i < ItemCollection.Count; i++)
                 {
                     if (int.Parse(ItemCollection[i].load_id) % 100 == 0)
                     {
                         Label label = new Label { Text = ItemCollection[i].load_content, HorizontalOptions = LayoutOptions.Center, TextColor = Color.Black, FontSize = 18 };
                         sl_Content.Children.Add(label);
-                        Countsjunb = 1;
+                        itemNumber = 1;
                     }
                     else
                     {
-                        Label label = new Label { Text = Countsjunb++ + ". " + ItemCollection[i].load_content, HorizontalOptions = LayoutOptions.Start, TextColor = Color.Gray, FontSize = 14 };
+                        Label label = new Label { Text = itemNumber++ + ". " + ItemCollection[i].load_content, HorizontalOptions = LayoutOptions.Start, TextColor = Color.Gray, FontSize = 14 };
                         sl_Content.Children.Add(label);
                     }
                 }

@@ -46,17 +46,17 @@ namespace IXVORIX.Pages
 				await Task.Run(DownloadContent);
 
 				int Index = 1;
-				for (int i_0 = 0; i_0 < ItemCollection.Count; i_0++)
+				for (int i = 0; i < ItemCollection.Count; i++)
 				{
-					if (int.Parse(ItemCollection[i_0].load_id) % 100 == 0)
+					if (int.Parse(ItemCollection[i].load_id) % 100 == 0)
 					{
-						var new_Label = new Label() { Text = ItemCollection[i_0].load_content, HorizontalOptions = LayoutOptions.Center, TextColor = Color.Black, FontSize = 18, };
+						var new_Label = new Label() { Text = ItemCollection[i].load_content, HorizontalOptions = LayoutOptions.Center, TextColor = Color.Black, FontSize = 18, };
 						sl_Content.Children.Add(new_Label);
 						Index = 1;
 					}
 					else
 					{
-						var new_Label = new Label() { Text = $"{ Index++.ToString()}. {ItemCollection[i_0].load_content }", HorizontalOptions = LayoutOptions.Start, TextColor = Color.Gray, FontSize = 14 };
+						var new_Label = new Label() { Text = $"{ Index++.ToString()}. {ItemCollection[i].load_content }", HorizontalOptions = LayoutOptions.Start, TextColor = Color.Gray, FontSize = 14 };
 						sl_Content.Children.Add(new_Label);
 					}
 				}
@@ -73,11 +73,11 @@ namespace IXVORIX.Pages
 			{
 				if ((string)jResult["code"] == "10000")
 				{
-					for (int i_0 = 0; i_0 < ((JArray)jResult["result"]).Count; i_0++)
+					for (int i = 0; i < ((JArray)jResult["result"]).Count; i++)
 						ItemCollection.Add(new MyListItem()
 						{
-							load_id = (string)jResult["result"][i_0]["load_id"],
-							load_content = (string)jResult["result"][i_0]["load_content"]
+							load_id = (string)jResult["result"][i]["load_id"],
+							load_content = (string)jResult["result"][i]["load_content"]
 						});
 				}
 				else

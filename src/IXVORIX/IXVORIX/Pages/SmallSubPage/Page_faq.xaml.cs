@@ -59,25 +59,25 @@ namespace IXVORIX.Pages
 				userid      = UserAccountManager.UserID
 			};
 
-			JObject p = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", myContent);
+			JObject result = await Libs.StandardJsonPostRequest(this, "https://www.shop.example/mint_app/action.php", myContent);
 
-			if (p != null)
+			if (result != null)
 			{
-				if ((string)p["code"] == "10000")
+				if ((string)result["code"] == "10000")
 				{
-					for (int x=0; x< ((JArray)p["result"]).Count;x++)
+					for (int x=0; x< ((JArray)result["result"]).Count;x++)
                     {
 						FAQItemCollections.Add(new FAQItems()
 						{
-							load_id = (string)p["result"][x]["load_id"],
-							load_question = (string)p["result"][x]["load_question"],
-							load_answer = (string)p["result"][x]["load_answer"]
+							load_id = (string)result["result"][x]["load_id"],
+							load_question = (string)result["result"][x]["load_question"],
+							load_answer = (string)result["result"][x]["load_answer"]
 						});
 					}
 				}
 				else
 				{
-					await DisplayAlert("錯誤", "連線失敗: 未知錯誤" + "\n" + (string)p["message"], "OK");
+					await DisplayAlert("錯誤", "連線失敗: 未知錯誤" + "\n" + (string)result["message"], "OK");
 				}
 			}
 		}
