@@ -128,14 +128,14 @@ namespace IXVORIX
 
                     try
                     {
-                        if (Device.RuntimePlatform == "iOS")
+                        if (Device.RuntimePlatform == Device.iOS)
                         {
                             //iOS
                             title = p.Data["aps.alert.title"].ToString();
                             msgContent = p.Data["aps.alert.body"].ToString();
                             startcmd = p.Data["aps.startcmd"].ToString();
                         }
-                        if (Device.RuntimePlatform == "Android")
+                        if (Device.RuntimePlatform == Device.Android)
                         {
                             //GCM/FCM
                             title = p.Data["title"].ToString();
@@ -204,14 +204,14 @@ namespace IXVORIX
 
                     try
                     {
-                        if (Device.RuntimePlatform == "iOS")
+                        if (Device.RuntimePlatform == Device.iOS)
                         {
                             //iOS
                             title = p.Data["aps.alert.title"].ToString();
                             msgContent = p.Data["aps.alert.body"].ToString();
                             startcmd = p.Data["aps.startcmd"].ToString();
                         }
-                        if (Device.RuntimePlatform == "Android")
+                        if (Device.RuntimePlatform == Device.Android)
                         {
                             //GCM/FCM
                             title = p.Data["title"].ToString();

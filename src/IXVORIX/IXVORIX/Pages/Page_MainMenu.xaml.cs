@@ -145,7 +145,7 @@ namespace IXVORIX.Pages
 
             //push a page to handle member warehouse information related function
             //animate the page push on iOS devices only
-            Navigation.PushAsync(new Page_MemberWarehouseInfo(), Xamarin.Forms.Device.RuntimePlatform == "iOS");
+            Navigation.PushAsync(new Page_MemberWarehouseInfo(), Xamarin.Forms.Device.RuntimePlatform == Device.iOS);
 
         }
 
@@ -156,7 +156,7 @@ namespace IXVORIX.Pages
 
             //push a page to handle goods registration related function
             //animate the page push on iOS devices only
-            Navigation.PushAsync(new Page_RegNewIncomingWaybill_Main(), Xamarin.Forms.Device.RuntimePlatform == "iOS");
+            Navigation.PushAsync(new Page_RegNewIncomingWaybill_Main(), Xamarin.Forms.Device.RuntimePlatform == Device.iOS);
 
         }
 
@@ -167,7 +167,7 @@ namespace IXVORIX.Pages
 
             //push a page to handle placing goods to order
             //animate the page push on iOS devices only
-            Navigation.PushAsync(new Page_MyGoodsList_Main(), Xamarin.Forms.Device.RuntimePlatform == "iOS");
+            Navigation.PushAsync(new Page_MyGoodsList_Main(), Xamarin.Forms.Device.RuntimePlatform == Device.iOS);
 
         }
 
@@ -178,7 +178,7 @@ namespace IXVORIX.Pages
 
             //push a page to handle placing orders related function
             //animate the page push on iOS devices only
-            Navigation.PushAsync(new Page_PlaceOrder_Main(), Xamarin.Forms.Device.RuntimePlatform == "iOS");
+            Navigation.PushAsync(new Page_PlaceOrder_Main(), Xamarin.Forms.Device.RuntimePlatform == Device.iOS);
 
         }
 
@@ -189,7 +189,7 @@ namespace IXVORIX.Pages
 
             //push a page to handle payments related function
             //animate the page push on iOS devices only
-            Navigation.PushAsync(new Page_PaymentAndRecords_Main(), Xamarin.Forms.Device.RuntimePlatform == "iOS");
+            Navigation.PushAsync(new Page_PaymentAndRecords_Main(), Xamarin.Forms.Device.RuntimePlatform == Device.iOS);
 
         }
 
@@ -200,7 +200,7 @@ namespace IXVORIX.Pages
 
             //push a page to handle customer manage address functions
             //animate the page push on iOS devices only
-            Navigation.PushAsync(new Page_ManageAddress_Main(), Xamarin.Forms.Device.RuntimePlatform == "iOS");
+            Navigation.PushAsync(new Page_ManageAddress_Main(), Xamarin.Forms.Device.RuntimePlatform == Device.iOS);
 
         }
 

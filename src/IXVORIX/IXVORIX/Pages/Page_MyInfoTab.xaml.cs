@@ -124,7 +124,7 @@ namespace IXVORIX.Pages
 				return;
 			}
 
-			await Navigation.PushAsync( new Page_ChangePassword(), Device.RuntimePlatform == "iOS" );
+			await Navigation.PushAsync( new Page_ChangePassword(), Device.RuntimePlatform == Device.iOS );
 
 		}
 		private async void Btn_Login_Clicked( System.Object s, EventArgs e )
@@ -134,7 +134,7 @@ namespace IXVORIX.Pages
 				return;
 			}
 
-			await Navigation.PushAsync( new Page_Login( username: "" ), Device.RuntimePlatform == "iOS" );
+			await Navigation.PushAsync( new Page_Login( username: "" ), Device.RuntimePlatform == Device.iOS );
 		}
 		private async void Btn_Register_Clicked( System.Object s, EventArgs e )
 		{
@@ -143,7 +143,7 @@ namespace IXVORIX.Pages
 				return;
 			}
 
-			await Navigation.PushAsync( new Page_MemberRegistration(), Device.RuntimePlatform == "iOS" );
+			await Navigation.PushAsync( new Page_MemberRegistration(), Device.RuntimePlatform == Device.iOS );
 		}
 		private async void Btn_Logout_Clicked( System.Object s, EventArgs e )
 		{
@@ -154,7 +154,7 @@ namespace IXVORIX.Pages
 
 			//show confirm?
 			string selection = "";//remember to delare it outside if function, or compiler wound where is it;
-			if ( Device.RuntimePlatform == "iOS" )
+			if ( Device.RuntimePlatform == Device.iOS )
 			{
 				selection = await this.DisplayActionSheet( null, BookManager.CurrentBook.Cancel, BookManager.CurrentBook.Logout );
 			}
@@ -212,7 +212,7 @@ namespace IXVORIX.Pages
 				return;
 			}
 
-			this.Navigation.PushAsync( new Page_PushSettings(), Device.RuntimePlatform == "iOS" );
+			this.Navigation.PushAsync( new Page_PushSettings(), Device.RuntimePlatform == Device.iOS );
 		}
 
 		private void btn_LanguageSettings_Clicked( System.Object s, EventArgs e )
@@ -222,7 +222,7 @@ namespace IXVORIX.Pages
 				return;
 			}
 
-			this.Navigation.PushAsync( new Page_LanguageSettings(), Device.RuntimePlatform == "iOS" );
+			this.Navigation.PushAsync( new Page_LanguageSettings(), Device.RuntimePlatform == Device.iOS );
 		}
 
 		private void btn_about_Clicked( System.Object s, EventArgs e )
@@ -232,7 +232,7 @@ namespace IXVORIX.Pages
 				return;
 			}
 
-			this.Navigation.PushAsync( new Page_About(), Device.RuntimePlatform == "iOS" );
+			this.Navigation.PushAsync( new Page_About(), Device.RuntimePlatform == Device.iOS );
 		}
 
 

@@ -278,7 +278,7 @@ namespace IXVORIX.Pages.PaymentAndRecords
 
             int each_page_rows = 10;
             int total_pages = Convert.ToInt32(Math.Ceiling((double)total_records / each_page_rows));
-            lb_page_next.IsVisible = current_page != total_pages && total_records > 10;
+            lb_page_next.IsVisible = current_page != total_pages && total_records > each_page_rows;
         }
 
         void RenderRecordsPage()

@@ -82,7 +82,7 @@ namespace IXVORIX.Pages
         {
             string choice = "";
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 choice = await DisplayActionSheet(null, BookManager.CurrentBook.Cancel, BookManager.CurrentBook.ReloadApp);
             }
