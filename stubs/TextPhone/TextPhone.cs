@@ -351,9 +351,9 @@ namespace Xamarin.Forms.Platform.TextPhone
                 Print("! " + key + " is disabled: nothing happens");
                 return;
             }
-            if (hit.Item is ToolbarItem)
+            if (hit.Item != null)
             {
-                ((ToolbarItem)hit.Item).Activate();
+                hit.Item.Activate();
                 return;
             }
             if (hit.View is Button)

@@ -206,11 +206,11 @@ namespace Xamarin.Forms.Internals
             /// <summary>The async void methods started on this context and still running.</summary>
             public int Ops => Volatile.Read(ref ops);
 
-            bool Current => made == generation;
+            bool OfCurrentGeneration => made == generation;
 
             public override void Post(SendOrPostCallback d, object state)
             {
-                if (Current)
+                if (OfCurrentGeneration)
                 {
                     MainLoop.Post(() => d(state));
                 }
@@ -242,7 +242,7 @@ namespace Xamarin.Forms.Internals
 
             public override void OperationStarted()
             {
-                if (Current)
+                if (OfCurrentGeneration)
                 {
                     Interlocked.Increment(ref ops);
                     Interlocked.Increment(ref asyncOps);
@@ -251,7 +251,7 @@ namespace Xamarin.Forms.Internals
 
             public override void OperationCompleted()
             {
-                if (Current)
+                if (OfCurrentGeneration)
                 {
                     Interlocked.Decrement(ref ops);
                     Interlocked.Decrement(ref asyncOps);

@@ -316,10 +316,9 @@ namespace Xamarin.Forms.Xaml
                 if (markup.Named.TryGetValue("Source", out sourceRef) && IsMarkup(sourceRef) && ParseMarkup(sourceRef).Name == "x:Reference")
                 {
                     var refName = ParseMarkup(sourceRef).Positional;
-                    var names = ctx;
                     ctx.Deferred.Add(() =>
                     {
-                        binding.Source = names.Reference(refName);
+                        binding.Source = ctx.Reference(refName);
                         ((BindableObject)obj).SetBinding(name, binding, bp);
                     });
                 }
