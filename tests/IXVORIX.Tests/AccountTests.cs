@@ -4,15 +4,15 @@ using Xunit;
 
 namespace IXVORIX.Tests
 {
-    /// <summary>Account: login (A1), logout (A2), registration (A3), forgotten username (A4) and password (A5), password change (A6),
-    /// push settings (A7), account deletion (A8), About (A9).</summary>
+    /// <summary>Account: login, logout, registration, forgotten username and password, password change, push settings,
+    /// account deletion, About.</summary>
     public class AccountTests
     {
         /// <summary>The code the SMS stand-in last sent to the tel (its text is the code alone).</summary>
         static string Code(AppSession s, string tel) => s.Server.State.LastSms(tel);
 
         [Fact]
-        public void A1_Login_MemberTabShowsNameIdTelPoints()
+        public void Login_MemberTabShowsNameIdTelPoints()
         {
             AppSession.Run(s =>
             {
@@ -24,7 +24,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A1_Login_EmptyFieldAndWrongPasswordAreRefused()
+        public void Login_EmptyFieldAndWrongPasswordAreRefused()
         {
             AppSession.Run(s =>
             {
@@ -39,7 +39,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A1_AccountInfo_PasswordChangedElsewhere_LogsOut()
+        public void AccountInfo_PasswordChangedElsewhere_LogsOut()
         {
             AppSession.Run(s =>
             {
@@ -51,7 +51,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A2_Logout_EndsTheSessionAndShowsLoggedOutTab()
+        public void Logout_EndsTheSessionAndShowsLoggedOutTab()
         {
             AppSession.Run(s =>
             {
@@ -66,7 +66,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A3_Register_WithSmsCode_ThenLogin()
+        public void Register_WithSmsCode_ThenLogin()
         {
             AppSession.Run(s =>
             {
@@ -83,7 +83,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A3_Register_PasswordsDifferWrongCodeAreRefused()
+        public void Register_PasswordsDifferWrongCodeAreRefused()
         {
             AppSession.Run(s =>
             {
@@ -98,7 +98,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A4_ForgotUsername_SmsWithTheName()
+        public void ForgotUsername_SmsWithTheName()
         {
             AppSession.Run(s =>
             {
@@ -109,7 +109,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A4_ForgotUsername_EmptyLengthUnknownTelTooSoonAreRefused()
+        public void ForgotUsername_EmptyLengthUnknownTelTooSoonAreRefused()
         {
             AppSession.Run(s =>
             {
@@ -126,7 +126,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A5_ForgotPassword_NewPasswordBySmsLogsIn()
+        public void ForgotPassword_NewPasswordBySmsLogsIn()
         {
             AppSession.Run(s =>
             {
@@ -141,7 +141,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A6_ChangePassword_StoredThenLoginAgain()
+        public void ChangePassword_StoredThenLoginAgain()
         {
             AppSession.Run(s =>
             {
@@ -158,7 +158,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A6_ChangePassword_EmptyMismatchWrongCurrentAreRefused()
+        public void ChangePassword_EmptyMismatchWrongCurrentAreRefused()
         {
             AppSession.Run(s =>
             {
@@ -175,7 +175,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A7_PushSettings_ToggleSaved_RefusedToggleReverted()
+        public void PushSettings_ToggleSaved_RefusedToggleReverted()
         {
             AppSession.Run(s =>
             {
@@ -194,7 +194,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A8_DeleteAccount_SmsCodeConfirmed_LoggedOut()
+        public void DeleteAccount_SmsCodeConfirmed_LoggedOut()
         {
             AppSession.Run(s =>
             {
@@ -211,7 +211,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A8_DeleteAccount_NoCodeTooSoonWrongExpiredAreRefused()
+        public void DeleteAccount_NoCodeTooSoonWrongExpiredAreRefused()
         {
             AppSession.Run(s =>
             {
@@ -232,7 +232,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A8_DeleteAccount_UnagreedMismatchedNameGoodsHeldAreRefused()
+        public void DeleteAccount_UnagreedMismatchedNameGoodsHeldAreRefused()
         {
             AppSession.Run(s =>
             {
@@ -248,7 +248,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void A9_About_VersionCopyOpenRestart()
+        public void About_VersionCopyOpenRestart()
         {
             AppSession.Run(s =>
             {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IXVORIX.Tests
 {
-    /// <summary>Goods and warehouse (G1-G6) and recipients (D1-D3).</summary>
+    /// <summary>Goods and warehouse, and recipients.</summary>
     public class GoodsTests
     {
         /// <summary>The waybills listed between two named views of the screen, in order.</summary>
@@ -24,7 +24,7 @@ namespace IXVORIX.Tests
         static Member Demo(AppSession s) => s.Server.State.MemberByName("demo");
 
         [Fact]
-        public void G1_WarehouseAddress_TapCopiesOneField()
+        public void WarehouseAddress_TapCopiesOneField()
         {
             AppSession.Run(s =>
             {
@@ -37,7 +37,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void G2_TaobaoGuide_Carousel()
+        public void TaobaoGuide_Carousel()
         {
             AppSession.Run(s =>
             {
@@ -49,7 +49,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void G3_RegisterIncomingParcel_AppearsPending()
+        public void RegisterIncomingParcel_AppearsPending()
         {
             AppSession.Run(s =>
             {
@@ -66,7 +66,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void G4_MyGoods_PendingAndArrived()
+        public void MyGoods_PendingAndArrived()
         {
             AppSession.Run(s =>
             {
@@ -78,7 +78,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void G5_ParcelActions_CopyLogisticsEditPhotoDelete()
+        public void ParcelActions_CopyLogisticsEditPhotoDelete()
         {
             AppSession.Run(s =>
             {
@@ -108,7 +108,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void G6_GroupShipping_OpensTheOrderFlow()
+        public void GroupShipping_OpensTheOrderFlow()
         {
             AppSession.Run(s =>
             {
@@ -120,7 +120,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void D1_Recipients_ListedElseNone()
+        public void Recipients_ListedElseNone()
         {
             AppSession.Run(s =>
             {
@@ -136,7 +136,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void D2_AddRecipient_FourSteps()
+        public void AddRecipient_FourSteps()
         {
             AppSession.Run(s =>
             {
@@ -157,7 +157,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void D3_EditReplacesTheRecipient_DeleteRemovesOne()
+        public void EditReplacesTheRecipient_DeleteRemovesOne()
         {
             AppSession.Run(s =>
             {
@@ -179,7 +179,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void D3_Edit_OldRecipientNotDeleted_NoneAdded()
+        public void Edit_OldRecipientNotDeleted_NoneAdded()
         {
             AppSession.Run(s =>
             {

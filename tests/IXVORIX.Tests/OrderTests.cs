@@ -8,7 +8,7 @@ using Cart = IXVORIX.PlaceOrderObject.InventoryOrder;
 
 namespace IXVORIX.Tests
 {
-    /// <summary>Placing an order (O1-O8), InventoryHelper's bundle rule, the fee preview, coupon autofill and ConfirmOrder's error codes.
+    /// <summary>Placing an order, InventoryHelper's bundle rule, the fee preview, coupon autofill and ConfirmOrder's error codes.
     /// demo's arrived parcels: ST7700888999000 0.3 kg, ZT7500111222333 1.2 kg, YD3100444555666 4 kg (by dimension),
     /// ZT7500777888999 20 kg (by dimension, 10 RMB extra); recipients 陳大文 (Kowloon) and Peter Wong (Hong Kong Island, business area).</summary>
     public class OrderTests
@@ -71,7 +71,7 @@ namespace IXVORIX.Tests
         static void NoStockPage(State state) => state.parameters["InventoryStockSystemEnable"] = "0";
 
         [Fact]
-        public void O1_ChooseParcels_SortSelectAllOrSome_NoneSelectedGivesAToast()
+        public void ChooseParcels_SortSelectAllOrSome_NoneSelectedGivesAToast()
         {
             AppSession.Run(s =>
             {
@@ -93,7 +93,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void O2_ChooseRecipient_OrManageAddressesFromThere()
+        public void ChooseRecipient_OrManageAddressesFromThere()
         {
             AppSession.Run(s =>
             {
@@ -110,7 +110,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void O3_BaseShip_RegionTierWhereItHasTiers_ElseStraightToTheShips()
+        public void BaseShip_RegionTierWhereItHasTiers_ElseStraightToTheShips()
         {
             AppSession.Run(s =>
             {
@@ -130,7 +130,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void O4_HotLocker_BackupLockerOfItsRouterWithSearch()
+        public void HotLocker_BackupLockerOfItsRouterWithSearch()
         {
             AppSession.Run(s =>
             {
@@ -150,7 +150,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void O5_ShipDetail_SelftakeMapAndNext_ServerDecidesTheStockPage()
+        public void ShipDetail_SelftakeMapAndNext_ServerDecidesTheStockPage()
         {
             AppSession.Run(s =>
             {
@@ -171,7 +171,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void O6_AddOnStock_GroupsForTheShip_ItemDetail_CartWithinStock()
+        public void AddOnStock_GroupsForTheShip_ItemDetail_CartWithinStock()
         {
             AppSession.Run(s =>
             {
@@ -195,7 +195,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void O7_ConfirmOrder_CouponsAgreementRemarkReceipt_PlacedUnpaidOnThePaymentRecords()
+        public void ConfirmOrder_CouponsAgreementRemarkReceipt_PlacedUnpaidOnThePaymentRecords()
         {
             AppSession.Run(s =>
             {
@@ -235,7 +235,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void O8_LastOrderFrame_ReusesTheBaseTierLockerAndBackup()
+        public void LastOrderFrame_ReusesTheBaseTierLockerAndBackup()
         {
             AppSession.Run(s =>
             {

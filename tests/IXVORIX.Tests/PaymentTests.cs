@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IXVORIX.Tests
 {
-    /// <summary>Payment records: the list (P1), a record's detail (P2), cancelling (P3), paying (P4), the waybill QR code (P5).
+    /// <summary>Payment records: the list, a record's detail, cancelling, paying, the waybill QR code.
     /// demo's seeded orders, newest first: 300011 unpaid, 300010 pending, 300009 paid (locker, with add-on stock), 300008 shipped, ...</summary>
     public class PaymentTests
     {
@@ -30,7 +30,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void P1_Records_TenAPage_PagingAndEachCardsStatusAndColour()
+        public void Records_TenAPage_PagingAndEachCardsStatusAndColour()
         {
             AppSession.Run(s =>
             {
@@ -62,7 +62,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void P2_Detail_FeesRecipientDates_CopiesAndItsPages()
+        public void Detail_FeesRecipientDates_CopiesAndItsPages()
         {
             AppSession.Run(s =>
             {
@@ -96,7 +96,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void P3_CancelUnpaidOrder_ReturnsItsParcels()
+        public void CancelUnpaidOrder_ReturnsItsParcels()
         {
             AppSession.Run(s =>
             {
@@ -113,7 +113,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void P3_Cancel_RefusedOncePaidOrConfirmedMeanwhile()
+        public void Cancel_RefusedOncePaidOrConfirmedMeanwhile()
         {
             AppSession.Run(s =>
             {
@@ -134,7 +134,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void P4_PayByAlipayHK_Unpaid_ThenNotifyPaidMarksItPending()
+        public void PayByAlipayHK_Unpaid_ThenNotifyPaidMarksItPending()
         {
             AppSession.Run(s =>
             {
@@ -162,7 +162,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void P4_TaobaoGoesToTheShop_OctopusWithoutRecordOnResume_SaysSo()
+        public void TaobaoGoesToTheShop_OctopusWithoutRecordOnResume_SaysSo()
         {
             AppSession.Run(s =>
             {
@@ -184,7 +184,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void P4_PendingOrder_NotifyAgainStays_NoOptions_AlreadyPaid()
+        public void PendingOrder_NotifyAgainStays_NoOptions_AlreadyPaid()
         {
             AppSession.Run(s =>
             {
@@ -207,7 +207,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void P5_WaybillQR_DrawnWithBrightnessRaisedThenRestored()
+        public void WaybillQR_DrawnWithBrightnessRaisedThenRestored()
         {
             AppSession.Run(s =>
             {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IXVORIX.Tests
 {
-    /// <summary>S1-S5 (start, start-up popups, main menu, push, a new day), T6 (news) and T8 (Taobao link, self-take map).</summary>
+    /// <summary>Start, start-up popups, main menu, push, a new day, news, and the Taobao link and self-take map.</summary>
     public class StartTests
     {
         const string Tabs = "tabs: [主選單] 工具 消息 會員";
@@ -22,7 +22,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void S1_Start_HandshakesAndOpensTheTabbedMenu()
+        public void Start_HandshakesAndOpensTheTabbedMenu()
         {
             AppSession.Run(s =>
             {
@@ -32,7 +32,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void S2_StartUpPopups_LanderEmergencyDailyAndUpdatePrompt()
+        public void StartUpPopups_LanderEmergencyDailyAndUpdatePrompt()
         {
             AppSession.Run(s =>
             {
@@ -126,7 +126,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void S3_MainMenu_BillboardsEyeCatchBarAndATileNeedingLogin()
+        public void MainMenu_BillboardsEyeCatchBarAndATileNeedingLogin()
         {
             AppSession.Run(s =>
             {
@@ -167,7 +167,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void S4_Push_ReceivedShowsAToast_OpenedShowsTheGoodsList()
+        public void Push_ReceivedShowsAToast_OpenedShowsTheGoodsList()
         {
             AppSession.Run(s =>
             {
@@ -201,7 +201,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void S5_ANewDay_GoesBackToPageStarting()
+        public void ANewDay_GoesBackToPageStarting()
         {
             AppSession.Run(s =>
             {
@@ -215,7 +215,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T6_News_PagesOfThirty_NewOnesMarked_TapOpensTheNews()
+        public void News_PagesOfThirty_NewOnesMarked_TapOpensTheNews()
         {
             AppSession.Run(s =>
             {
@@ -244,7 +244,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T8_TaobaoLinkConfirmed_AndTheSelfTakeMap()
+        public void TaobaoLinkConfirmed_AndTheSelfTakeMap()
         {
             AppSession.Run(s =>
             {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IXVORIX.Tests
 {
-    /// <summary>Tools tab: express fees (T1), fee calculator (T2), FAQ (T3), rules texts (T4), getting started (T5), live chat (T7).</summary>
+    /// <summary>Tools tab: express fees, fee calculator, FAQ, rules texts, getting started, live chat.</summary>
     public class ToolsTests
     {
         /// <summary>The label texts of the screen, in order.</summary>
@@ -26,7 +26,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T1_ExpressFees_BaseRegionTierShips()
+        public void ExpressFees_BaseRegionTierShips()
         {
             AppSession.Run(s =>
             {
@@ -41,7 +41,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T2_Calculator_SelftakeFromDimensionWeight()
+        public void Calculator_SelftakeFromDimensionWeight()
         {
             AppSession.Run(s =>
             {
@@ -56,7 +56,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T2_Calculator_InputOutside0To1000_AlertsAndSendsNothing()
+        public void Calculator_InputOutside0To1000_AlertsAndSendsNothing()
         {
             AppSession.Run(s =>
             {
@@ -73,7 +73,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T2_Calculator_DeliveryToACommercialArea_OneCheckboxAtATime_FeeAsked()
+        public void Calculator_DeliveryToACommercialArea_OneCheckboxAtATime_FeeAsked()
         {
             AppSession.Run(s =>
             {
@@ -86,7 +86,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T3_Faq_SearchAndAnswer()
+        public void Faq_SearchAndAnswer()
         {
             AppSession.Run(s =>
             {
@@ -102,7 +102,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T4_RulesTexts_NumberingByLoadId()
+        public void RulesTexts_NumberingByLoadId()
         {
             // in load_id order; a multiple of 100 is a heading and numbering starts again after it; items before any heading count from 1
             var texts = new List<RuleText>
@@ -123,7 +123,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T4_RulesTexts_ServerErrorsAlerted()
+        public void RulesTexts_ServerErrorsAlerted()
         {
             AppSession.Run(s =>
             {
@@ -162,7 +162,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T5_GettingStarted_Carousel()
+        public void GettingStarted_Carousel()
         {
             AppSession.Run(s =>
             {
@@ -174,7 +174,7 @@ namespace IXVORIX.Tests
         }
 
         [Fact]
-        public void T7_LiveChat_FromToolsTab_WhenLoggedIn()
+        public void LiveChat_FromToolsTab_WhenLoggedIn()
         {
             AppSession.Run(s =>
             {
